@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+public sealed class GridView : DataGridView
+{
+	public GridView()
+	{
+	}
+}
