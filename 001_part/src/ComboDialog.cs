@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 
-public sealed class ComboDialog : Form
+public sealed class SelectionDialog : Form
 {
     private double scale = 1.0;
 
@@ -14,7 +14,15 @@ public sealed class ComboDialog : Form
     public Button OkButton;
     public Button CloseButton;
 
-    public ComboDialog()
+    /// <summary>
+    /// The choice box; its text is the chosen value.
+    /// </summary>
+    public ComboBox SelectedValueBox
+    {
+        get { return ChoiceComboBox; }
+    }
+
+    public SelectionDialog()
     {
         InitializeComponent();
         ApplyFonts();
@@ -103,6 +111,19 @@ public sealed class ComboDialog : Form
             {
                 TranslateControls(child);
             }
+        }
+    }
+
+    /// <summary>
+    /// Fills the choice box with the given items and selects the first one.
+    /// </summary>
+    public void SetItems(string[] items)
+    {
+        ChoiceComboBox.Items.Clear();
+        ChoiceComboBox.Items.AddRange(items);
+        if (ChoiceComboBox.Items.Count > 0)
+        {
+            ChoiceComboBox.SelectedIndex = 0;
         }
     }
 

@@ -149,6 +149,7 @@ static class Launcher
         // starts, and Application.Run without a form keeps running until ExitThread is called.
         Application.EnableVisualStyles();
         Application.SetCompatibleTextRenderingDefault(false);
+        Application.ThreadException += new ThreadExceptionEventHandler(Application_ThreadException);
         new AppWindow();
         Application.Run();
     }

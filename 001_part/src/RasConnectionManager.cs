@@ -365,9 +365,9 @@ public sealed partial class RasConnectionManager : NetworkMonitor
         RemoveFirewallRules();
         string[] cookie = new string[] { StringResolver.DecodeString(-814978116), activeInterface != null ? activeInterface.Id : string.Empty, StringResolver.DecodeString(-815004334) };
         AppEnvironment.RunServiceCommand(cookie, false);
-        if (GetSettings().Normalize().Count > 0)
+        if (GetSettings().GetPrefixes().Count > 0)
         {
-            string[] astrLogLine = new string[] { StringResolver.DecodeString(-814978099), string.Join(StringResolver.DecodeString(-814978067), GetSettings().Normalize().ToArray()) };
+            string[] astrLogLine = new string[] { StringResolver.DecodeString(-814978099), string.Join(StringResolver.DecodeString(-814978067), GetSettings().GetPrefixes().ToArray()) };
             AppEnvironment.RunServiceCommand(astrLogLine, false);
         }
         if (SettingsStore.GetValue(StringResolver.DecodeString(-814979788)) != string.Empty)
@@ -573,7 +573,7 @@ public sealed partial class RasConnectionManager : NetworkMonitor
                     foreach (NetworkInterface adapter in adapters)
                     {
                         // Matches up adapter name to the RAS helper configuration:
-                        if (adapter.Name == settings.GetAdapterName())
+                        if (adapter.Name == ConnectionPath.GetAdapterName())
                         {
                             activeInterface = adapter;
                             break;
@@ -600,11 +600,11 @@ public sealed partial class RasConnectionManager : NetworkMonitor
                     }
 
                     // Post any routes if any are configured...
-                    if (GetSettings().GetSetting(StringResolver.DecodeString(-815002828)) != StringResolver.DecodeString(-815003890) && GetSettings().ContainsPlainValue(StringResolver.DecodeString(-815002818)) && GetSettings().GetRouteList().Count > 0 || GetSettings().GetSetting(StringResolver.DecodeString(-815002828)) != StringResolver.DecodeString(-815003890) && GetSettings().GetRouteList().Count > 2)
+                    if (GetSettings().GetSetting(StringResolver.DecodeString(-815002828)) != StringResolver.DecodeString(-815003890) && GetSettings().ContainsPlainValue(StringResolver.DecodeString(-815002818)) && ConnectionPath.GetRouteList().Count > 0 || GetSettings().GetSetting(StringResolver.DecodeString(-815002828)) != StringResolver.DecodeString(-815003890) && ConnectionPath.GetRouteList().Count > 2)
                     {
                         List<String> Ipv4Routes = new List<String>();
                         List<String> Ipv6Routes = new List<String>();
-                        foreach (string Route in GetSettings().GetRouteList())
+                        foreach (string Route in ConnectionPath.GetRouteList())
                         {
                             IPAddress ipAddr;
                             if (IPAddress.TryParse(Route, out ipAddr))
@@ -654,9 +654,9 @@ public sealed partial class RasConnectionManager : NetworkMonitor
                         }
                     }
 
-                    if (GetSettings().Normalize().Count > 1)
+                    if (GetSettings().GetPrefixes().Count > 1)
                     {
-                        string[] astrLogLine = new string[] { StringResolver.DecodeString(-814978250), string.Join(StringResolver.DecodeString(-814978067), GetSettings().Normalize().ToArray()) };
+                        string[] astrLogLine = new string[] { StringResolver.DecodeString(-814978250), string.Join(StringResolver.DecodeString(-814978067), GetSettings().GetPrefixes().ToArray()) };
                         AppEnvironment.RunServiceCommand(astrLogLine, false);
                     }
 

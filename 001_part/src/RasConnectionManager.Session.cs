@@ -1,0 +1,109 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+
+/// <summary>
+/// The session helpers of the RAS connection: names, scripts, firewall rules and the notification state.
+/// </summary>
+public sealed partial class RasConnectionManager
+{
+    /// <summary>
+    /// Gets the name of the connection shown to the user.
+    /// </summary>
+    /// <returns>The profile's name.</returns>
+    private string GetCurrentConnectionName()
+    {
+        return ConnectionPath.GetName();
+    }
+
+    /// <summary>
+    /// Runs the profile's script for the current step of the connection.
+    /// </summary>
+    /// <returns>"true" if the script ran successfully.</returns>
+    private bool RunConnectScript()
+    {
+        return RunProfileScript();
+    }
+
+    /// <summary>
+    /// Blocks inbound traffic on the RAS connection's interfaces with a firewall rule named after the entry.
+    /// </summary>
+    private void ApplyFirewallRules()
+    {
+        RunFirewallCommand("advfirewall firewall add rule name=\"" + ConnectionPath.EntryName + "\" dir=in action=block interfacetype=ras");
+    }
+
+    /// <summary>
+    /// Removes the firewall rule added by "ApplyFirewallRules()".
+    /// </summary>
+    private void RemoveFirewallRules()
+    {
+        RunFirewallCommand("advfirewall firewall delete rule name=\"" + ConnectionPath.EntryName + "\"");
+    }
+
+    /// <summary>
+    /// Runs the system's firewall tool and waits for it; a failure is logged.
+    /// </summary>
+    /// <param name="arguments">The arguments of the tool.</param>
+    private void RunFirewallCommand(string arguments)
+    {
+        try
+        {
+            ProcessStartInfo startInfo = new ProcessStartInfo("netsh", arguments);
+            startInfo.UseShellExecute = false;
+            startInfo.CreateNoWindow = true;
+            using (Process process = Process.Start(startInfo))
+            {
+                process.WaitForExit(10000);
+            }
+        }
+        catch (Exception ex)
+        {
+            LogMessage(AppEnvironment.GetCurrentTimestamp() + ex.Message);
+        }
+    }
+
+    private sealed partial class WaitState
+    {
+        /// <summary>
+        /// Gets the kind of notification this state waits for.
+        /// </summary>
+        public RasInterop.NotificationKind GetKind()
+        {
+            return kind;
+        }
+
+        /// <summary>
+        /// Sets the event that RAS signals.
+        /// </summary>
+        public void SetWaitEvent(AutoResetEvent paramEvent)
+        {
+            waitEvent = paramEvent;
+        }
+
+        /// <summary>
+        /// Sets the registration of the wait on the thread pool.
+        /// </summary>
+        public void SetRegistration(RegisteredWaitHandle paramRegistration)
+        {
+            registration = paramRegistration;
+        }
+
+        /// <summary>
+        /// Ends the wait and releases the event.
+        /// </summary>
+        public void Unregister()
+        {
+            if (registration != null)
+            {
+                registration.Unregister(null);
+                registration = null;
+            }
+            if (waitEvent != null)
+            {
+                waitEvent.Close();
+                waitEvent = null;
+            }
+        }
+    }
+}
