@@ -856,7 +856,7 @@ public sealed class MainForm : Form
 		{
 			return;
 		}
-		var dictionary = monitor.BeginSession();
+		var dictionary = monitor.GetTrafficCounters();
 		
 		// The primary message index carries four totals; the other branch uses only two and blanks
 		// the right-hand column. A dictionary of the wrong size leaves placeholders, so a missing

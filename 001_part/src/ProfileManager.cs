@@ -406,9 +406,7 @@ public static class ProfileManager
         List<string> labels = new List<string>();
         foreach (NetworkMonitor conn in Items.Values)
         {
-            // The label list is built from each item's Disconnect return value, so calling this
-            // runs Disconnect on every item.
-            labels.Add(conn.Disconnect());
+            labels.Add(conn.GetDisplayName());
         }
         return labels;
     }
@@ -697,7 +695,7 @@ public static class ProfileManager
                 {
                     // Primary-type profiles have their folders copied out before removal; the map
                     // from each profile's label to its copy is handed to the import.
-                    importPathMap[entry.Value.Disconnect()] = Path.Combine(tempDir, fileName);
+                    importPathMap[entry.Value.GetDisplayName()] = Path.Combine(tempDir, fileName);
                     AppEnvironment.CopyDirectoryTree(directory, Path.Combine(tempDir, fileName));
                 }
                 VpnProfileNode node = ActiveMenu.FindByKey(entry.Key);

@@ -230,23 +230,23 @@ public sealed class VpnProfileNode
 			connectMenuItem.Image = LocalizedResources.GetBitmap29();
 			if (SettingsStore.IsFlagSet(StringResolver.DecodeString(-814991118)))
 			{
-				connectMenuItem.Text = string.Format(Localizer.Translate(StringResolver.DecodeString(-814981507), StringResolver.DecodeString(-814981234)), ((NetworkMonitor)profile).Disconnect() + string.Format(StringResolver.DecodeString(-814981221), ((NetworkMonitor)profile).GetNameLabel()));
+				connectMenuItem.Text = string.Format(Localizer.Translate(StringResolver.DecodeString(-814981507), StringResolver.DecodeString(-814981234)), ((NetworkMonitor)profile).GetDisplayName() + string.Format(StringResolver.DecodeString(-814981221), ((NetworkMonitor)profile).GetNameLabel()));
 				return;
 			}
-			connectMenuItem.Text = string.Format(Localizer.Translate(StringResolver.DecodeString(-814981507), StringResolver.DecodeString(-814981234)), ((NetworkMonitor)profile).Disconnect());
+			connectMenuItem.Text = string.Format(Localizer.Translate(StringResolver.DecodeString(-814981507), StringResolver.DecodeString(-814981234)), ((NetworkMonitor)profile).GetDisplayName());
 			return;
 		}
 		if (status == NetworkMonitor.StateConnecting)
 		{
 			disconnectMenuItem.Image = LocalizedResources.GetBitmap30();
 			connectMenuItem.Image = LocalizedResources.GetBitmap30();
-			connectMenuItem.Text = string.Format(Localizer.Translate(StringResolver.DecodeString(-814981507), StringResolver.DecodeString(-814981234)), ((NetworkMonitor)profile).Disconnect());
+			connectMenuItem.Text = string.Format(Localizer.Translate(StringResolver.DecodeString(-814981507), StringResolver.DecodeString(-814981234)), ((NetworkMonitor)profile).GetDisplayName());
 			return;
 		}
 		if (status == NetworkMonitor.StateBlocked || status == NetworkMonitor.StateUnknown)
 		{
 			DisableItem();
-			connectMenuItem.Text = string.Format(Localizer.Translate(StringResolver.DecodeString(-814981208), StringResolver.DecodeString(-814981185)), ((NetworkMonitor)profile).Disconnect());
+			connectMenuItem.Text = string.Format(Localizer.Translate(StringResolver.DecodeString(-814981208), StringResolver.DecodeString(-814981185)), ((NetworkMonitor)profile).GetDisplayName());
 			return;
 		}
 		if (status == NetworkMonitor.StateFailed)
@@ -254,12 +254,12 @@ public sealed class VpnProfileNode
 			DisableItem();
 			disconnectMenuItem.Image = LocalizedResources.GetBitmap30();
 			connectMenuItem.Image = LocalizedResources.GetBitmap30();
-			connectMenuItem.Text = string.Format(Localizer.Translate(StringResolver.DecodeString(-814981174), StringResolver.DecodeString(-814981146)), ((NetworkMonitor)profile).Disconnect());
+			connectMenuItem.Text = string.Format(Localizer.Translate(StringResolver.DecodeString(-814981174), StringResolver.DecodeString(-814981146)), ((NetworkMonitor)profile).GetDisplayName());
 			return;
 		}
 		disconnectMenuItem.Image = LocalizedResources.GetBitmap31();
 		connectMenuItem.Image = LocalizedResources.GetBitmap31();
-		connectMenuItem.Text = string.Format(Localizer.Translate(StringResolver.DecodeString(-814981122), StringResolver.DecodeString(-814981364)), ((NetworkMonitor)profile).Disconnect());
+		connectMenuItem.Text = string.Format(Localizer.Translate(StringResolver.DecodeString(-814981122), StringResolver.DecodeString(-814981364)), ((NetworkMonitor)profile).GetDisplayName());
 	}
 
 	/// <summary>
@@ -281,7 +281,7 @@ public sealed class VpnProfileNode
 		}
 		if (SettingsStore.IsFlagSet(StringResolver.DecodeString(-814991118)) && ((NetworkMonitor)profile).GetState() == NetworkMonitor.StateConnected)
 		{
-			connectMenuItem.Text = string.Format(Localizer.Translate(StringResolver.DecodeString(-814981507), StringResolver.DecodeString(-814981234)), ((NetworkMonitor)profile).Disconnect() + string.Format(StringResolver.DecodeString(-814981221), length));
+			connectMenuItem.Text = string.Format(Localizer.Translate(StringResolver.DecodeString(-814981507), StringResolver.DecodeString(-814981234)), ((NetworkMonitor)profile).GetDisplayName() + string.Format(StringResolver.DecodeString(-814981221), length));
 		}
 	}
 
@@ -459,7 +459,7 @@ public sealed class VpnProfileNode
 			ToolStripMenuItem system_tray_adapter;
 			system_tray_adapter = new ToolStripMenuItem();
 			system_tray_adapter.Size = new Size(103, 22);
-			system_tray_adapter.Text = string.Format(Localizer.Translate(StringResolver.DecodeString(-814981122), StringResolver.DecodeString(-814981364)), profile.Disconnect());
+			system_tray_adapter.Text = string.Format(Localizer.Translate(StringResolver.DecodeString(-814981122), StringResolver.DecodeString(-814981364)), profile.GetDisplayName());
 			system_tray_adapter.Click += new EventHandler(AppWindow.Instance.OnRecentEntryClicked);
 			system_tray_adapter.ImageScaling = ToolStripItemImageScaling.None;
 			system_tray_adapter.Tag = adapter.GetProfileKey();
@@ -474,7 +474,7 @@ public sealed class VpnProfileNode
 			adapter.SetConnectMenuItem(system_tray_adapter);
 			system_tray_adapter = new ToolStripMenuItem();
 			system_tray_adapter.Size = new Size(103, 22);
-			system_tray_adapter.Text = profile.Disconnect();
+			system_tray_adapter.Text = profile.GetDisplayName();
 			system_tray_adapter.ImageScaling = ToolStripItemImageScaling.None;
 			system_tray_adapter.Click += new EventHandler(AppWindow.Instance.OverlayWindow.ConnectionPanel.OnDisconnectClicked);
 			system_tray_adapter.Tag = adapter.GetProfileKey();
