@@ -28,12 +28,14 @@ public class AppWindowTests
                 try
                 {
                     using (var pipe = new NamedPipeClientStream(StringTable.GetText18() + Environment.UserName))
-                    using (var writer = new StreamWriter(pipe))
                     {
                         pipe.Connect(500);
-                        writer.WriteLine(StringTable.GetText01());
-                        writer.WriteLine("OpenMain");
-                        sent = true;
+                        using (var writer = new StreamWriter(pipe))
+                        {
+                            writer.WriteLine(StringTable.GetText01());
+                            writer.WriteLine("OpenMain");
+                            sent = true;
+                        }
                     }
                 }
                 catch (TimeoutException)

@@ -8,6 +8,11 @@ using Xunit;
 // phonebook file the client writes at AppEnvironment.GetUserDataFilePath().
 public class RasTests
 {
+    public RasTests()
+    {
+        ClientStart.Once();
+    }
+
     // A profile of the given kind in a new folder of its store; the server is this host.
     static RasConnectionConfig NewProfile(string store, string folder, bool otherKind)
     {

@@ -1,11 +1,12 @@
+extern alias ServiceAssembly;
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
 using System.Runtime.Serialization.Formatters.Binary;
 using Microsoft.Win32;
-using ViscosityService;
-using ViscosityService.Properties;
+using ServiceAssembly::ViscosityService;
+using ServiceAssembly::ViscosityService.Properties;
 using Xunit;
 
 public class ServiceTests
@@ -75,7 +76,7 @@ public class ServiceTests
         Assert.Equal(Settings.Default.kViscosityServiceErrorCannotStartInvalidOpenVPN, ViscosityDaemon.startOpenVPN(configDir, helperDir, null, null));
 
         // The blocked event words are hidden strings; the stand-in gives their placeholder.
-        File.WriteAllText(Path.Combine(configDir, "config.openvpn"), "remote host.example 1194\n" + StringDecoder.dm(358498680) + " script.bat\n");
+        File.WriteAllText(Path.Combine(configDir, "config.openvpn"), "remote host.example 1194\n" + ServiceAssembly::StringDecoder.dm(358498680) + " script.bat\n");
         Assert.Equal(Settings.Default.kViscosityServiceErrorAlternativeHelperNameNeeded, ViscosityDaemon.startOpenVPN(configDir, helperDir, null, null));
     }
 

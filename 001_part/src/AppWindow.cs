@@ -15,7 +15,7 @@ public sealed class AppWindow : Form
 
 	public GridView CatalogGrid;
 
-	private NotifyIcon trayIcon;
+	internal NotifyIcon trayIcon;
 	private ContextMenuStrip topMenu;
 	private ContextMenuStrip optionMenu;
 	private ToolStripMenuItem disconnectItem;

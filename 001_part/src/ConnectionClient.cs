@@ -180,13 +180,13 @@ public sealed class ConnectionClient : NetworkMonitor
 			{
 				needsMode = true;
 			}
-			if (!needsMode && ((IniFile)profile).Load().Count > 0)
+			if (!needsMode && ((IniFile)profile).GetSuffixes().Count > 0)
 			{
 				needsMode = true;
 			}
 			if (!needsMode)
 			{
-				foreach (string define in ((IniFile)profile).ParseDefines())
+				foreach (string define in ((IniFile)profile).GetHeaders())
 				{
 					// Takes the third space-separated token, so each define must have at least
 					// three tokens. A shorter define throws out of this method.
@@ -203,7 +203,7 @@ public sealed class ConnectionClient : NetworkMonitor
 				string value;
 				try
 				{
-					value = ((IniFile)profile).SetName(StringResolver.DecodeString(-814980935))[0].Replace(StringResolver.DecodeString(-814998346), string.Empty).Replace(StringResolver.DecodeString(-814998583), string.Empty);
+					value = ((IniFile)profile).GetMultiValue(StringResolver.DecodeString(-814980935))[0].Replace(StringResolver.DecodeString(-814998346), string.Empty).Replace(StringResolver.DecodeString(-814998583), string.Empty);
 				}
 				catch (Exception)
 				{
@@ -316,7 +316,7 @@ public sealed class ConnectionClient : NetworkMonitor
 			return ProbeHosts(direct);
 		}
 
-		string[] fields = ((IniFile)profile).CollectFields();
+		string[] fields = ((IniFile)profile).GetEntry();
 		string[] parts = null;
 		if (fields != null)
 		{
@@ -327,14 +327,14 @@ public sealed class ConnectionClient : NetworkMonitor
 		}
 		else
 		{
-			List<string> values = ((IniFile)profile).SetName(StringResolver.DecodeString(-814999437));
+			List<string> values = ((IniFile)profile).GetMultiValue(StringResolver.DecodeString(-814999437));
 			if (values != null)
 			{
 				parts = values[0].Split(' ');
 			}
 			else
 			{
-				values = ((IniFile)profile).SetName(StringResolver.DecodeString(-814999121));
+				values = ((IniFile)profile).GetMultiValue(StringResolver.DecodeString(-814999121));
 				if (values != null)
 				{
 					parts = values[0].Split(' ');
@@ -354,7 +354,7 @@ public sealed class ConnectionClient : NetworkMonitor
 				return ProbeHosts(hosts);
 			}
 		}
-		return ProbeHosts(((IniFile)GetProfile()).ParseDefines());
+		return ProbeHosts(((IniFile)GetProfile()).GetHeaders());
 	}
 
 	public void StartWorkerThread()
@@ -397,7 +397,7 @@ public sealed class ConnectionClient : NetworkMonitor
 
 		LogMessage(DateTime.Now.ToString(timeFormat) + Localizer.Translate(StringResolver.DecodeString(-814979203), StringResolver.DecodeString(-814979953)));
 
-		List<string> adapterNames = ((IniFile)profile).SetName(StringResolver.DecodeString(-814998976));
+		List<string> adapterNames = ((IniFile)profile).GetMultiValue(StringResolver.DecodeString(-814998976));
 		// Unless the setting has that one value, the adapter script's result can abort the
 		// session. The two result checks handle two distinct outcomes, and each stops before the
 		// helper is launched.
@@ -460,7 +460,7 @@ public sealed class ConnectionClient : NetworkMonitor
 		// adapter script is reversed, because nothing else has started yet.
 		if (disconnectRequested)
 		{
-			List<string> cancelAdapters = ((IniFile)profile).SetName(StringResolver.DecodeString(-814998976));
+			List<string> cancelAdapters = ((IniFile)profile).GetMultiValue(StringResolver.DecodeString(-814998976));
 			if (cancelAdapters != null && cancelAdapters.Count > 0)
 			{
 				AppEnvironment.RunScriptCommand(cancelAdapters[0], false, true);
@@ -539,7 +539,7 @@ public sealed class ConnectionClient : NetworkMonitor
 		// Counters are replaced rather than cleared, so a dictionary reference handed out earlier
 		// by GetTrafficCounters keeps its old values.
 		trafficCounters = new Dictionary<string, long>();
-		List<string> closingAdapters = ((IniFile)profile).SetName(StringResolver.DecodeString(-814998976));
+		List<string> closingAdapters = ((IniFile)profile).GetMultiValue(StringResolver.DecodeString(-814998976));
 		if (closingAdapters != null && closingAdapters.Count > 0)
 		{
 			AppEnvironment.RunScriptCommand(closingAdapters[0], false, true);
@@ -550,9 +550,9 @@ public sealed class ConnectionClient : NetworkMonitor
 		// the remote side reports a reconnect.
 		string[] resetCommand = new string[] { StringResolver.DecodeString(-814978116), activeInterface != null ? activeInterface.Id : string.Empty, StringResolver.DecodeString(-815004334) };
 		AppEnvironment.RunServiceCommand(resetCommand, false);
-		if (GetSettings().Normalize().Count > 0)
+		if (GetSettings().GetPrefixes().Count > 0)
 		{
-			string[] routeCommand = new string[] { StringResolver.DecodeString(-814978099), string.Join(StringResolver.DecodeString(-814978067), GetSettings().Normalize().ToArray()) };
+			string[] routeCommand = new string[] { StringResolver.DecodeString(-814978099), string.Join(StringResolver.DecodeString(-814978067), GetSettings().GetPrefixes().ToArray()) };
 			AppEnvironment.RunServiceCommand(routeCommand, false);
 		}
 		if (SettingsStore.GetValue(StringResolver.DecodeString(-814979788)) != string.Empty)
@@ -586,7 +586,7 @@ public sealed class ConnectionClient : NetworkMonitor
 		// Restart builds a new one.
 		statsTimer.Stop();
 		statsTimer.Dispose();
-		List<string> adapterNames = ((IniFile)profile).SetName(StringResolver.DecodeString(-814998976));
+		List<string> adapterNames = ((IniFile)profile).GetMultiValue(StringResolver.DecodeString(-814998976));
 		if (adapterNames != null && adapterNames.Count > 0)
 		{
 			AppEnvironment.RunScriptCommand(adapterNames[0], false, true);
@@ -613,7 +613,7 @@ public sealed class ConnectionClient : NetworkMonitor
 			// match wins.
 			foreach (NetworkInterface nic in NetworkInterface.GetAllNetworkInterfaces())
 			{
-				if (((IniFile)GetProfile()).SetName(StringResolver.DecodeString(-814998976)) == null)
+				if (((IniFile)GetProfile()).GetMultiValue(StringResolver.DecodeString(-814998976)) == null)
 				{
 					foreach (IPAddressInformation info in nic.GetIPProperties().UnicastAddresses)
 					{
@@ -624,7 +624,7 @@ public sealed class ConnectionClient : NetworkMonitor
 						}
 					}
 				}
-				else if (nic.Id == ((IniFile)GetProfile()).SetName(StringResolver.DecodeString(-814998976))[0])
+				else if (nic.Id == ((IniFile)GetProfile()).GetMultiValue(StringResolver.DecodeString(-814998976))[0])
 				{
 					activeInterface = nic;
 				}
@@ -634,11 +634,11 @@ public sealed class ConnectionClient : NetworkMonitor
 			// is copied from the current system DNS. IPv4 and IPv6 servers are sent as separate
 			// commands, and unparsable entries are dropped.
 			bool dnsPinned = GetSettings().GetSetting(StringResolver.DecodeString(-815002828)) == StringResolver.DecodeString(-815003783);
-			if (activeInterface != null && GetSettings().GetSetting(StringResolver.DecodeString(-815002828)) != StringResolver.DecodeString(-815003890) && GetSettings().GetSetting(StringResolver.DecodeString(-815002818)) == StringResolver.DecodeString(-815004315) && GetSettings().Load().Count > 0)
+			if (activeInterface != null && GetSettings().GetSetting(StringResolver.DecodeString(-815002828)) != StringResolver.DecodeString(-815003890) && GetSettings().GetSetting(StringResolver.DecodeString(-815002818)) == StringResolver.DecodeString(-815004315) && GetSettings().GetSuffixes().Count > 0)
 			{
 				List<string> v4Servers = new List<string>();
 				List<string> v6Servers = new List<string>();
-				foreach (string server in GetSettings().Load())
+				foreach (string server in GetSettings().GetSuffixes())
 				{
 					IPAddress parsed;
 					if (IPAddress.TryParse(server, out parsed))
@@ -695,9 +695,9 @@ public sealed class ConnectionClient : NetworkMonitor
 			}
 
 			// Routes are pushed here only when there is more than one entry.
-			if (GetSettings().Normalize().Count > 1)
+			if (GetSettings().GetPrefixes().Count > 1)
 			{
-				string[] routeCommand = new string[] { StringResolver.DecodeString(-814978250), string.Join(StringResolver.DecodeString(-814978067), GetSettings().Normalize().ToArray()) };
+				string[] routeCommand = new string[] { StringResolver.DecodeString(-814978250), string.Join(StringResolver.DecodeString(-814978067), GetSettings().GetPrefixes().ToArray()) };
 				AppEnvironment.RunServiceCommand(routeCommand, false);
 			}
 			if (GetSettings().GetSetting(StringResolver.DecodeString(-815002828)) == StringResolver.DecodeString(-815003783))
@@ -761,9 +761,9 @@ public sealed class ConnectionClient : NetworkMonitor
 		{
 			string[] resetCommand = new string[] { StringResolver.DecodeString(-814978116), activeInterface != null ? activeInterface.Id : string.Empty, StringResolver.DecodeString(-815004334) };
 			AppEnvironment.RunServiceCommand(resetCommand, false);
-			if (GetSettings().Normalize().Count > 0)
+			if (GetSettings().GetPrefixes().Count > 0)
 			{
-				string[] routeCommand = new string[] { StringResolver.DecodeString(-814978099), string.Join(StringResolver.DecodeString(-814978067), GetSettings().Normalize().ToArray()) };
+				string[] routeCommand = new string[] { StringResolver.DecodeString(-814978099), string.Join(StringResolver.DecodeString(-814978067), GetSettings().GetPrefixes().ToArray()) };
 				AppEnvironment.RunServiceCommand(routeCommand, false);
 			}
 			SetState(StateConnecting);
@@ -1214,7 +1214,7 @@ public sealed class ConnectionClient : NetworkMonitor
 									string proxyPort = string.Empty;
 									try
 									{
-										string proxyValue = ((IniFile)profile).SetName(StringResolver.DecodeString(-814999437))[0];
+										string proxyValue = ((IniFile)profile).GetMultiValue(StringResolver.DecodeString(-814999437))[0];
 										if (proxyValue != string.Empty)
 										{
 											proxyHost = proxyValue.Split(' ')[0];
@@ -1444,7 +1444,7 @@ public sealed class ConnectionClient : NetworkMonitor
 				string proxyPort = string.Empty;
 				try
 				{
-					string proxyValue = ((IniFile)profile).SetName(StringResolver.DecodeString(-814999437))[0];
+					string proxyValue = ((IniFile)profile).GetMultiValue(StringResolver.DecodeString(-814999437))[0];
 					if (proxyValue != string.Empty)
 					{
 						proxyHost = proxyValue.Split(' ')[0];

@@ -61,8 +61,9 @@ public sealed class PipeClient {
     }
 
     public static bool OpenPipe(string[] paramArgs, out NamedPipeClientStream tubes, out StreamReader namedPipeReader, out StreamWriter namedPipeWriter) {
-        tubes = new NamedPipeClientStream(StringResolver.DecodeString(-814972268), StringTable.GetText06(), PipeDirection.InOut, PipeOptions.Asynchronous);
+        tubes = null;
         try {
+            tubes = new NamedPipeClientStream(StringResolver.DecodeString(-814972268), StringTable.GetText06(), PipeDirection.InOut, PipeOptions.Asynchronous);
             tubes.Connect(2000);
             namedPipeWriter = new StreamWriter(tubes);
             namedPipeReader = new StreamReader(tubes);

@@ -490,8 +490,8 @@ public static class ProfileManager
             if (conn.messageIndex == NetworkMonitor.Primary)
             {
                 ConnectionClient client = (ConnectionClient)conn;
-                // SetName can return null, and then the tool entry stays null.
-                string toolEntry = ((IniFile)client.GetProfile()).SetName(StringResolver.DecodeString(-814998976)) != null ? ((IniFile)client.GetProfile()).SetName(StringResolver.DecodeString(-814998976))[0] : null;
+                // GetMultiValue can return null, and then the tool entry stays null.
+                string toolEntry = ((IniFile)client.GetProfile()).GetMultiValue(StringResolver.DecodeString(-814998976)) != null ? ((IniFile)client.GetProfile()).GetMultiValue(StringResolver.DecodeString(-814998976))[0] : null;
                 bool otherActive = false;
                 ConfigFile profile = client.GetProfile();
                 if (profile.GetSetting(StringResolver.DecodeString(-814999087)) == StringResolver.DecodeString(-814999448) || profile.GetSetting(StringResolver.DecodeString(-814999087)) == string.Empty)

@@ -119,7 +119,7 @@ public static class ProfileScanner
                 if (_item.GetBooleanOption())
                 {
                     Delete_Configuration(_item.GetDirectory());
-                    __ConfigsKeys.Remove(_item.Load());
+                    __ConfigsKeys.Remove(_item.GetMainValue());
                 }
             }
 

@@ -17,7 +17,7 @@ public class RasConnectionConfig : IniFile
     }
 
     /// <summary>
-    /// Routes the line holding the device word to "HandleParts()".
+    /// Routes the line holding the device word to "HandleParts()" and the list lines to their lists.
     /// </summary>
     protected override bool IsHandledKey(string key, List<string> values)
     {
@@ -26,7 +26,7 @@ public class RasConnectionConfig : IniFile
             HandleParts(values.ToArray());
             return true;
         }
-        return base.IsHandledKey(key, values);
+        return ConfigFile.ReadListLine(this, key, values) || base.IsHandledKey(key, values);
     }
 
     public override void HandleParts(params string[] values)

@@ -13,7 +13,7 @@ public sealed partial class RasConnectionManager
     /// <returns>The profile's name.</returns>
     private string GetCurrentConnectionName()
     {
-        return ConnectionPath.GetName();
+        return GetDisplayName();
     }
 
     /// <summary>

@@ -126,7 +126,7 @@ internal sealed class UpdateChecker2
         {
             if (monitor.GetState() == NetworkMonitor.StateConnected)
             {
-                if (monitor.GetSettings().arz() || NetworkHelper.HasAdapterMatching(monitor.fallbackAddress, monitor.retryCount))
+                if (monitor.GetSettings().GetOptionEnabled() || NetworkHelper.HasAdapterMatching(monitor.fallbackAddress, monitor.retryCount))
                 {
                     networkRestricted = true;
                 }

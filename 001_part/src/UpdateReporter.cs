@@ -117,7 +117,7 @@ internal sealed class UpdateReporter
         {
             if (monitor.GetState() == NetworkMonitor.StateConnected)
             {
-                if (monitor.GetSettings().arz() || NetworkHelper.HasAdapterMatching(monitor.fallbackAddress, monitor.retryCount))
+                if (monitor.GetSettings().GetOptionEnabled() || NetworkHelper.HasAdapterMatching(monitor.fallbackAddress, monitor.retryCount))
                 {
                     networkRestricted = true;
                 }
