@@ -15,7 +15,7 @@ public sealed class AppWindow : Form
 
 	public GridView CatalogGrid;
 
-	internal NotifyIcon trayIcon;
+	public NotifyIcon trayIcon;
 	private ContextMenuStrip topMenu;
 	private ContextMenuStrip optionMenu;
 	private ToolStripMenuItem disconnectItem;
