@@ -74,7 +74,7 @@ public class ConnectionTests
     // no elevation can help, so the code stops the session: the management link is still tried
     // on 127.0.0.1 at the profile's port (6060 + its number) and the profile ends disconnected.
     [Fact]
-    public void ConnectProbesTheAddressAsksTheHelperAndTriesTheManagementLink()
+    public void ConnectFromTheTrayProbesTheAddressAsksTheHelperAndTriesTheManagementLink()
     {
         ConnectionClient client = Client();
         client.GetProfile().Headers.Add("127.0.0.1 1194 udp");
@@ -83,7 +83,12 @@ public class ConnectionTests
         try
         {
             IAsyncResult accepted = management.BeginAcceptTcpClient(null, null);
-            ProfileManager.ProcessItem(client, null);
+            // The profile's connect item in the tray menu (its Tag is the profile key).
+            OnWindow(() =>
+            {
+                AppWindow.Instance.trayIcon.ContextMenuStrip.Items.Cast<ToolStripItem>().First(item => (string)item.Tag == ClientWindowFixture.Key).PerformClick();
+                return null;
+            });
             Assert.True(accepted.AsyncWaitHandle.WaitOne(30000));
             Assert.True(WaitFor(() => client.GetState() == NetworkMonitor.StateDisconnected));
             Assert.Equal("127.0.0.1", client.GetPingAddress());
@@ -96,16 +101,18 @@ public class ConnectionTests
         }
     }
 
-    // A state message of the management link takes the profile to connected with its address;
-    // a disconnect then stops it; the details window follows the chosen profile and clears its log.
+    // A state message of the management link takes the profile to connected with its address and
+    // the tray's text follows; the details window follows the chosen profile and clears its log;
+    // a disconnect from the catalog then stops it.
     [Fact]
-    public void StateMessageConnectsDisconnectStopsAndTheDetailsWindowFollows()
+    public void StateMessageConnectsTheDetailsWindowFollowsAndTheCatalogDisconnects()
     {
         ConnectionClient client = Client();
         string message = ">" + StringResolver.DecodeString(-814977375) + ":1," + StringResolver.DecodeString(-814978059) + ",SUCCESS,10.8.0.6";
         client.DispatchMessage(message);
         Assert.Equal(NetworkMonitor.StateConnected, client.GetState());
         Assert.Equal("10.8.0.6", client.GetNameLabel());
+        Assert.StartsWith("1 connected", (string)OnWindow(() => AppWindow.Instance.trayIcon.Text));
 
         // Opened from the tray menu, then pointed at this profile through its profile menu.
         MainForm details = (MainForm)OnWindow(() =>
@@ -134,7 +141,14 @@ public class ConnectionTests
         Assert.Equal(string.Empty, (string)OnWindow(() => details.notesBox.Text));
         Assert.Equal(string.Empty, client.JoinMessageLog());
 
-        ProfileManager.ProcessItem(client, null);
+        // Disconnect from the catalog: the profile's row, then the toolbar's first button.
+        OnWindow(() =>
+        {
+            DataGridView grid = AppWindow.Instance.CatalogGrid;
+            grid.Rows.Cast<DataGridViewRow>().First(row => ((string)row.Cells[0].Value).Trim() == client.GetDisplayName()).Selected = true;
+            AppWindow.Instance.Controls.OfType<ToolStrip>().First().Items[0].PerformClick();
+            return null;
+        });
         Assert.False(client.IsOperational());
         Assert.Equal(NetworkMonitor.StateFailed, (int)OnWindow(() => client.GetState()));
         OnWindow(() => { details.Close(); return null; });

@@ -156,7 +156,8 @@ public sealed class AppWindow : Form
 		foreach (VpnProfileNode node in parent.GetChildren())
 		{
 			int index;
-			if (node.IsConnectable())
+			// Groups (their type word) have no monitor; IsConnectable is true for them too.
+			if (node.GetProfileType() != StringResolver.DecodeString(-814989240))
 			{
 				NetworkMonitor conn = ProfileManager.GetItem(node.GetProfileKey());
 				index = CatalogGrid.Rows.Add(new string(' ', depth * 4) + conn.GetDisplayName(), node.GetProfileType(), conn.GetStateName(), node.GetHashCode());
@@ -234,7 +235,7 @@ public sealed class AppWindow : Form
 	private void OnToggleSelectedClicked(object sender, EventArgs e)
 	{
 		VpnProfileNode node = GetSelectedNode();
-		if (node != null && node.IsConnectable())
+		if (node != null && node.GetProfileType() != StringResolver.DecodeString(-814989240) && node.IsConnectable())
 		{
 			ProfileManager.ProcessItem(ProfileManager.GetItem(node.GetProfileKey()), null);
 		}
