@@ -10,7 +10,8 @@ using Xunit;
 public class AppWindowTests
 {
     // The client runs in its own process: its exit ends the process, and its data folder is under
-    // HOME, which points to an empty temp folder here.
+    // HOME, which points to an empty temp folder here. Its pipe is named after USER (Mono reads the
+    // user name from it), so it does not meet the pipe of the window that runs in this process.
     [Fact]
     public void StartsWithEmptyDataFolderAndTakesOpenMainFromThePipe()
     {
@@ -19,6 +20,8 @@ public class AppWindowTests
         ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + typeof(AppWindow).Assembly.Location + "\"");
         psi.UseShellExecute = false;
         psi.EnvironmentVariables["HOME"] = home;
+        string user = "u" + Path.GetFileNameWithoutExtension(Path.GetRandomFileName());
+        psi.EnvironmentVariables["USER"] = user;
         psi.EnvironmentVariables.Remove("XDG_CONFIG_HOME");
         psi.EnvironmentVariables.Remove("XDG_DATA_HOME");
         Process client = Process.Start(psi);
@@ -30,7 +33,7 @@ public class AppWindowTests
             {
                 try
                 {
-                    using (var pipe = new NamedPipeClientStream(StringTable.GetText18() + Environment.UserName))
+                    using (var pipe = new NamedPipeClientStream(StringTable.GetText18() + user))
                     {
                         pipe.Connect(500);
                         using (var writer = new StreamWriter(pipe))
@@ -50,7 +53,7 @@ public class AppWindowTests
             }
             Assert.True(sent);
             // The first copy keeps listening: a second command reaches it too, and it is still up.
-            using (var pipe = new NamedPipeClientStream(StringTable.GetText18() + Environment.UserName))
+            using (var pipe = new NamedPipeClientStream(StringTable.GetText18() + user))
             {
                 pipe.Connect(5000);
             }
