@@ -50,18 +50,22 @@ namespace ViscosityService
 
         private void Listen()
         {
+            NamedPipeServerStream pipe = new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
             while (running)
             {
-                NamedPipeServerStream pipe = new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
                 pipe.WaitForConnection();
                 if (!running)
                 {
                     pipe.Dispose();
                     break;
                 }
+                // The next instance exists before the worker closes this one, so the pipe is never
+                // without a listener (a client waiting to be accepted would be reset).
+                NamedPipeServerStream next = new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
                 Thread worker = new Thread(Serve);
                 worker.IsBackground = true;
                 worker.Start(pipe);
+                pipe = next;
             }
         }
 
