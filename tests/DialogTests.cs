@@ -18,11 +18,18 @@ public class DialogTests
 
     static string D(int n) => StringResolver.DecodeString(n);
 
-    // Runs the action once the modal dialog is on screen, as a user's click would.
+    // Runs the action once the modal dialog is on screen, as a user's click would. Every form runs on
+    // the main window's thread: Mono's X11 driver does not bear two threads with forms at once.
     static DialogResult ShowAndDo(Form dialog, Action action)
     {
         dialog.Shown += (s, e) => dialog.BeginInvoke(action);
-        return dialog.ShowDialog();
+        return (DialogResult)AppWindow.Instance.Invoke((Func<DialogResult>)(() => dialog.ShowDialog()));
+    }
+
+    // A message of the helper, handled on the main window's thread (its dialogs open there).
+    static void Dispatch(ConnectionClient client, string message)
+    {
+        AppWindow.Instance.Invoke((Action)(() => client.DispatchMessage(message)));
     }
 
     static bool WaitFor(Func<bool> condition)
@@ -92,7 +99,7 @@ public class DialogTests
             string chosen = null;
             using (var user = new Answerer<SelectionDialog>(dialog => { items = dialog.SelectedValueBox.Items.Cast<string>().ToArray(); chosen = dialog.SelectedValueBox.Text; dialog.OkButton.PerformClick(); }))
             {
-                client.DispatchMessage(">" + D(-814976243) + ":" + D(-814976228));
+                Dispatch(client, ">" + D(-814976243) + ":" + D(-814976228));
                 Assert.Equal(1, user.Count);
             }
             Assert.Equal(AppEnvironment.ListToolEntries("provider.so"), items);
@@ -114,9 +121,9 @@ public class DialogTests
             {
                 using (var user = new Answerer<PasswordDialog2>(dialog => { dialog.PasswordBox.Text = "secret"; dialog.OptionCheckBox.Checked = true; dialog.OkButton.PerformClick(); }))
                 {
-                    client.DispatchMessage(request);
+                    Dispatch(client, request);
                     Assert.Equal("secret", CredentialVault.GetPassword(type, key));
-                    client.DispatchMessage(request);
+                    Dispatch(client, request);
                     Assert.Equal(1, user.Count);
                 }
                 Assert.Equal(string.Format(D(-814976614), type, "secret"), helper.ReadLine());
@@ -211,7 +218,7 @@ public class DialogTests
     [Fact]
     public void SelectionDialogReturnsTheChosenItem()
     {
-        using (SelectionDialog dialog = new SelectionDialog())
+        using (SelectionDialog dialog = (SelectionDialog)AppWindow.Instance.Invoke((Func<SelectionDialog>)(() => new SelectionDialog())))
         {
             dialog.SetItems(new string[] { "first", "second" });
             Assert.Equal("first", dialog.SelectedValueBox.Text);
@@ -226,7 +233,7 @@ public class DialogTests
     [Fact]
     public void CertificateCancelRefuses()
     {
-        using (CertificateForm dialog = new CertificateForm())
+        using (CertificateForm dialog = (CertificateForm)AppWindow.Instance.Invoke((Func<CertificateForm>)(() => new CertificateForm())))
         {
             dialog.ha("127.0.0.1", null);
             Assert.Contains("127.0.0.1", dialog.MessageLabel.Text);

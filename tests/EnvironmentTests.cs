@@ -8,11 +8,9 @@ using System.Windows.Forms;
 using Xunit;
 
 // These tests rewrite what the whole client shares (the Options file, the vault, the translations,
-// the profile stores, the open dialogs), so they run alone, after the tests that run in parallel.
-[CollectionDefinition("environment", DisableParallelization = true)]
-public class EnvironmentCollection { }
-
-[Collection("environment")]
+// the profile stores, the open dialogs); the test run takes one test at a time (xunit.runner.json),
+// and their dialogs open on the main window's thread.
+[Collection("client window")]
 public class EnvironmentTests
 {
     static readonly string ProfileFile = StringResolver.DecodeString(-815004364);
