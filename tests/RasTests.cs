@@ -5,7 +5,9 @@ using System.Threading;
 using Xunit;
 
 // The RAS kinds dial through the rasapi32 stand-in (stubs/native/rasapi32.c), which reads the
-// phonebook file the client writes at AppEnvironment.GetUserDataFilePath().
+// phonebook file the client writes at AppEnvironment.GetUserDataFilePath(). They run beside the
+// started main window, whose start takes the network snapshot the connect log reads.
+[Collection("client window")]
 public class RasTests
 {
     public RasTests()

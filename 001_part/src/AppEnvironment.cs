@@ -8,7 +8,6 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Security.Cryptography;
 using System.Text;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -21,8 +20,6 @@ public static class AppEnvironment
 {
     private const string RunKeyPath = @"Software\Microsoft\Windows\CurrentVersion\Run";
     private const string InternetSettingsKeyPath = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings";
-
-    private static readonly DateTime UnixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
     private static double dpiScale = 0.0;
 
@@ -295,47 +292,15 @@ public static class AppEnvironment
     /// </summary>
     public static long ToUnixTime(DateTime time)
     {
-        DateTime utc = time.Kind == DateTimeKind.Utc ? time : time.ToUniversalTime();
-        return (long)Math.Floor((utc - UnixEpoch).TotalSeconds);
+        return TimeConversions.ToUnixSeconds(time.ToUniversalTime());
     }
 
     /// <summary>
-    /// An identifier of this machine for the log: a SHA-1 of the machine's name and the hardware
-    /// addresses of its network adapters (sorted, so the order of the adapters does not matter).
+    /// The identifier of this machine for the log: the hardware address NetworkHelper picks.
     /// </summary>
     public static string GetHardwareIdentifier()
     {
-        List<string> addresses = new List<string>();
-        try
-        {
-            foreach (NetworkInterface nic in NetworkInterface.GetAllNetworkInterfaces())
-            {
-                if (nic.NetworkInterfaceType == NetworkInterfaceType.Loopback)
-                {
-                    continue;
-                }
-                string address = nic.GetPhysicalAddress().ToString();
-                if (address.Length > 0 && address.Trim('0').Length > 0 && !addresses.Contains(address))
-                {
-                    addresses.Add(address);
-                }
-            }
-        }
-        catch (NetworkInformationException)
-        {
-        }
-        addresses.Sort(StringComparer.Ordinal);
-        string source = Environment.MachineName + "|" + string.Join("|", addresses.ToArray());
-        using (SHA1 sha = SHA1.Create())
-        {
-            byte[] hash = sha.ComputeHash(Encoding.UTF8.GetBytes(source));
-            StringBuilder text = new StringBuilder();
-            foreach (byte b in hash)
-            {
-                text.Append(b.ToString("X2"));
-            }
-            return text.ToString();
-        }
+        return NetworkHelper.GetMacAddress();
     }
 
     public static bool IsWindowsVistaOrLater()
@@ -583,8 +548,7 @@ public static class AppEnvironment
 
     /// <summary>
     /// Starts a copy of the program with administrator rights and the "ReStart" argument, which
-    /// restarts the service, and waits for it. Where there is no such elevation (not Windows) the
-    /// service is restarted from this process. Returns whether the restart went through.
+    /// restarts the service, and waits for it. Returns whether the restart went through.
     /// </summary>
     public static bool RelaunchAsAdmin()
     {
@@ -616,24 +580,8 @@ public static class AppEnvironment
             }
         }
 
-        try
-        {
-            using (System.ServiceProcess.ServiceController service = new System.ServiceProcess.ServiceController(StringTable.GetText04()))
-            {
-                if (service.Status != System.ServiceProcess.ServiceControllerStatus.Stopped)
-                {
-                    service.Stop();
-                    service.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(10));
-                }
-                service.Start();
-                service.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running, TimeSpan.FromSeconds(10));
-                return true;
-            }
-        }
-        catch (Exception)
-        {
-            return false;
-        }
+        // Elsewhere there is no elevation to ask for.
+        return false;
     }
 
     /*-------------------------------/
@@ -798,9 +746,9 @@ public static class AppEnvironment
 
     /// <summary>
     /// Runs a program without a window and returns what it wrote (output and errors), or null when
-    /// it could not be started. A program still running at the timeout is ended.
+    /// it could not be started. A program still running at the timeout (-1: none) is ended.
     /// </summary>
-    private static string RunProcess(string fileName, string arguments, int timeout, out int exitCode)
+    internal static string RunProcess(string fileName, string arguments, int timeout, out int exitCode)
     {
         exitCode = -1;
         try
@@ -882,15 +830,12 @@ public static class AppEnvironment
     /// Shows the program's message dialog: the title in its banner, the text below it.
     /// location and size (a Point and a Size, or null) are those of the calling window, over
     /// whose middle the dialog is placed; without them it is centred on the screen.
-    /// The button layout: question gives confirm and cancel (MessageDialog.ShowConfirmCancel);
-    /// threeChoice, twoChoice, pairedChoice, simpleChoice and optionChoice give the dialog's
-    /// layouts of those names (optionChoice adds its check box); none of them keeps the single
-    /// dismiss button. With modal set the call waits for the answer; otherwise the dialog is only
-    /// shown and the answer stays open.
+    /// The button layout: question gives confirm and cancel (MessageDialog.ShowConfirmCancel),
+    /// threeChoice the dialog's three-choice layout; otherwise the single dismiss button stays (the
+    /// callers pass modal, and the other layout flags, always the same). The call waits for the answer.
     /// The result: [0] the answer: true for the main button (DialogResult.OK), for the second
     /// button (DialogResult.Cancel) false in a question and "Cancelled" otherwise, false for the
-    /// third button (DialogResult.No), null while the dialog is still open; [1] whether the check
-    /// box is ticked; [2] the DialogResult.
+    /// third button (DialogResult.No); [1] whether the check box is ticked; [2] the DialogResult.
     /// It runs on the main window's thread when there is one.
     /// </summary>
     public static object[] ShowOptionsDialog(string title, string text, bool question, object location, object size, bool modal, bool threeChoice, bool twoChoice, bool pairedChoice, bool simpleChoice, bool optionChoice)
@@ -918,22 +863,6 @@ public static class AppEnvironment
         {
             dialog.ShowThreeChoice();
         }
-        else if (twoChoice)
-        {
-            dialog.ShowTwoChoice();
-        }
-        else if (pairedChoice)
-        {
-            dialog.ShowPairedChoice();
-        }
-        else if (simpleChoice)
-        {
-            dialog.ShowSimpleChoice();
-        }
-        else if (optionChoice)
-        {
-            dialog.ShowOptionWithConfirm();
-        }
 
         if (location is Point && size is Size)
         {
@@ -941,13 +870,6 @@ public static class AppEnvironment
             Size area = (Size)size;
             dialog.StartPosition = FormStartPosition.Manual;
             dialog.Location = new Point(origin.X + (area.Width - dialog.Width) / 2, origin.Y + (area.Height - dialog.Height) / 2);
-        }
-
-        if (!modal)
-        {
-            dialog.FormClosed += (sender, e) => dialog.Dispose();
-            dialog.Show();
-            return new object[] { null, dialog.OptionCheckBox.Checked, DialogResult.None };
         }
 
         DialogResult result = dialog.ShowDialog();

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
 using System.Net;
 using System.Net.NetworkInformation;
@@ -196,18 +195,13 @@ public abstract class NetworkMonitor
 			{
 				continue;
 			}
-			string host = entry.Trim().Split(' ')[0];
-			try
+			// A name that does not resolve comes back as it is, which is no address.
+			string address = AppEnvironment.ResolveHostAddress(entry.Trim().Split(' ')[0]);
+			IPAddress parsed;
+			if (IPAddress.TryParse(address, out parsed))
 			{
-				IPAddress[] addresses = Dns.GetHostAddresses(host);
-				if (addresses.Length > 0)
-				{
-					pingAddress = addresses[0].ToString();
-					return true;
-				}
-			}
-			catch (Exception)
-			{
+				pingAddress = address;
+				return true;
 			}
 		}
 		return false;
@@ -361,23 +355,8 @@ public abstract class NetworkMonitor
 		}
 		// Quotes are kept on the arguments, so an argument with spaces stays one argument.
 		List<string> parts = settings.SplitArguments(commandLine.Trim(), true);
-		string program = parts[0].Trim('"');
-		string arguments = string.Join(" ", parts.GetRange(1, parts.Count - 1).ToArray());
-		try
-		{
-			ProcessStartInfo info = new ProcessStartInfo(program, arguments);
-			info.UseShellExecute = false;
-			info.CreateNoWindow = true;
-			using (Process process = Process.Start(info))
-			{
-				process.WaitForExit();
-				return process.ExitCode == 0;
-			}
-		}
-		catch (Exception ex)
-		{
-			LogMessage(AppEnvironment.GetCurrentTimestamp() + ex.Message);
-			return false;
-		}
+		int exitCode;
+		AppEnvironment.RunProcess(parts[0].Trim('"'), string.Join(" ", parts.GetRange(1, parts.Count - 1).ToArray()), -1, out exitCode);
+		return exitCode == 0;
 	}
 }

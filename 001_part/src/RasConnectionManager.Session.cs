@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Threading;
 
 /// <summary>
@@ -30,7 +29,8 @@ public sealed partial class RasConnectionManager
     /// </summary>
     private void ApplyFirewallRules()
     {
-        RunFirewallCommand("advfirewall firewall add rule name=\"" + ConnectionPath.EntryName + "\" dir=in action=block interfacetype=ras");
+        int exitCode;
+        AppEnvironment.RunProcess("netsh", "advfirewall firewall add rule name=\"" + ConnectionPath.EntryName + "\" dir=in action=block interfacetype=ras", 10000, out exitCode);
     }
 
     /// <summary>
@@ -38,29 +38,8 @@ public sealed partial class RasConnectionManager
     /// </summary>
     private void RemoveFirewallRules()
     {
-        RunFirewallCommand("advfirewall firewall delete rule name=\"" + ConnectionPath.EntryName + "\"");
-    }
-
-    /// <summary>
-    /// Runs the system's firewall tool and waits for it; a failure is logged.
-    /// </summary>
-    /// <param name="arguments">The arguments of the tool.</param>
-    private void RunFirewallCommand(string arguments)
-    {
-        try
-        {
-            ProcessStartInfo startInfo = new ProcessStartInfo("netsh", arguments);
-            startInfo.UseShellExecute = false;
-            startInfo.CreateNoWindow = true;
-            using (Process process = Process.Start(startInfo))
-            {
-                process.WaitForExit(10000);
-            }
-        }
-        catch (Exception ex)
-        {
-            LogMessage(AppEnvironment.GetCurrentTimestamp() + ex.Message);
-        }
+        int exitCode;
+        AppEnvironment.RunProcess("netsh", "advfirewall firewall delete rule name=\"" + ConnectionPath.EntryName + "\"", 10000, out exitCode);
     }
 
     private sealed partial class WaitState
