@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Threading.Tasks;
 using Microsoft.Win32;
 using ServiceAssembly::ViscosityService;
 using ServiceAssembly::ViscosityService.Properties;
@@ -78,6 +79,26 @@ public class ServiceTests
         // The blocked event words are hidden strings; the stand-in gives their placeholder.
         File.WriteAllText(Path.Combine(configDir, "config.openvpn"), "remote host.example 1194\n" + ServiceAssembly::StringDecoder.dm(358498680) + " script.bat\n");
         Assert.Equal(Settings.Default.kViscosityServiceErrorAlternativeHelperNameNeeded, ViscosityDaemon.startOpenVPN(configDir, helperDir, null, null));
+        File.WriteAllText(Path.Combine(configDir, "config.openvpn"), "remote host.example 1194\n" + ServiceAssembly::StringDecoder.dm(358498680) + "\tscript.bat\n");
+        Assert.Equal(Settings.Default.kViscosityServiceErrorAlternativeHelperNameNeeded, ViscosityDaemon.startOpenVPN(configDir, helperDir, null, null));
+
+        // A config that another program holds fails the start, and the service is free again for the next one.
+        using (new FileStream(Path.Combine(configDir, "config.openvpn"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+        {
+            Assert.ThrowsAny<IOException>(() => ViscosityDaemon.startOpenVPN(configDir, helperDir, null, null));
+        }
+        Task<string> next = Task.Run(() => ViscosityDaemon.startOpenVPN(configDir, helperDir, null, null));
+        Assert.True(next.Wait(10000));
+        Assert.Equal(Settings.Default.kViscosityServiceErrorAlternativeHelperNameNeeded, next.Result);
+    }
+
+    [Fact]
+    public void DnsSetupReadsOtherAdaptersWithoutTheirRegistryKey()
+    {
+        // Every active adapter but the connection's own is looked up under the interface key; here none has one.
+        // Mono has no management classes, so the run ends where the adapters' settings are written.
+        Exception error = Record.Exception(() => ViscosityDaemon.setupDNS("{" + Guid.NewGuid().ToString().ToUpper() + "}"));
+        Assert.IsNotType<NullReferenceException>(error);
     }
 
     [Fact]

@@ -109,72 +109,82 @@ namespace ViscosityService
                 realConfigFilePath = Path.Combine(configFolder, configFileName);
             }
 
-            FileStream fs = new FileStream(Path.Combine(configFolder, configFileName), FileMode.Open, FileAccess.Read, FileShare.Read);
-            StreamReader configFileStream = new StreamReader(fs);
-
-            string lineContent;
-
-            while ((lineContent = configFileStream.ReadLine()) != null)
-            {
-                configFileContents.Add(lineContent);
-            }
-
-            if (!File.Exists(EnvironmentHelper.GetDataDirectory()) && configBlocksScriptEvents(configFileContents, blockedScriptEvents.ToArray()))
-            {
-                configFileStream.Close();
-                serviceAccessMutex.Release();
-                return ViscosityService.Properties.Settings.Default.kViscosityServiceErrorAlternativeHelperNameNeeded;
-            }
-
-            if (deletableConfigFile)
-            {
-                using (StreamWriter modifiedConfigFile = new StreamWriter(realConfigFilePath))
-                {
-                    foreach (string configLineContent in configFileContents)
-                    {
-                        modifiedConfigFile.WriteLine(configLineContent);
-                    }
-                }
-            }
-
-            viscosity.StartInfo.CreateNoWindow = true;
-            viscosity.StartInfo.UseShellExecute = false;
-            viscosity.StartInfo.WorkingDirectory = configFolder;
-            viscosity.StartInfo.RedirectStandardOutput = true;
-            viscosity.StartInfo.RedirectStandardError = true;
-            viscosity.StartInfo.FileName = openVPNExecutable;
-
-            if (File.Exists(EnvironmentHelper.GetDataDirectory()))
-            {
-                viscosity.StartInfo.Arguments = "--suppress-timestamps --log " + index.ToString() + ".log --config " + configFileName;
-            }
-            else
-            {
-                viscosity.StartInfo.Arguments = "--suppress-timestamps --log " + index.ToString() + ".log" + " --plugin " + ViscosityService.Properties.Settings.Default.HelperPartialFileName + " \"up down route-up route-pre-down\"" + " --config " + configFileName;
-            }
-
-            FileStream openVPNStream = new FileStream(openVPNExecutable, FileMode.Open, FileAccess.Read, FileShare.Read);
-            if (!EnvironmentHelper.VerifyFileSignature(openVPNExecutable))
-            {
-                configFileStream.Close();
-                openVPNStream.Close();
-
-                serviceAccessMutex.Release();
-
-                return ViscosityService.Properties.Settings.Default.kViscosityServiceErrorCannotStartInvalidOpenVPN;
-            }
-
-            viscosity.Start();
-            string startedLine = String.Concat(index, ViscosityService.Properties.Settings.Default.kViscosityTokenStart, viscosity.StandardOutput.ReadLine());
+            string startedLine;
             try
             {
-                configFileStream.Close();
+                FileStream fs = new FileStream(Path.Combine(configFolder, configFileName), FileMode.Open, FileAccess.Read, FileShare.Read);
+                StreamReader configFileStream = new StreamReader(fs);
+
+                string lineContent;
+
+                while ((lineContent = configFileStream.ReadLine()) != null)
+                {
+                    configFileContents.Add(lineContent);
+                }
+
+                if (!File.Exists(EnvironmentHelper.GetDataDirectory()) && configBlocksScriptEvents(configFileContents, blockedScriptEvents.ToArray()))
+                {
+                    configFileStream.Close();
+                    serviceAccessMutex.Release();
+                    return ViscosityService.Properties.Settings.Default.kViscosityServiceErrorAlternativeHelperNameNeeded;
+                }
+
+                if (deletableConfigFile)
+                {
+                    using (StreamWriter modifiedConfigFile = new StreamWriter(realConfigFilePath))
+                    {
+                        foreach (string configLineContent in configFileContents)
+                        {
+                            modifiedConfigFile.WriteLine(configLineContent);
+                        }
+                    }
+                }
+
+                viscosity.StartInfo.CreateNoWindow = true;
+                viscosity.StartInfo.UseShellExecute = false;
+                viscosity.StartInfo.WorkingDirectory = configFolder;
+                viscosity.StartInfo.RedirectStandardOutput = true;
+                viscosity.StartInfo.RedirectStandardError = true;
+                viscosity.StartInfo.FileName = openVPNExecutable;
+
+                if (File.Exists(EnvironmentHelper.GetDataDirectory()))
+                {
+                    viscosity.StartInfo.Arguments = "--suppress-timestamps --log " + index.ToString() + ".log --config " + configFileName;
+                }
+                else
+                {
+                    viscosity.StartInfo.Arguments = "--suppress-timestamps --log " + index.ToString() + ".log" + " --plugin " + ViscosityService.Properties.Settings.Default.HelperPartialFileName + " \"up down route-up route-pre-down\"" + " --config " + configFileName;
+                }
+
+                FileStream openVPNStream = new FileStream(openVPNExecutable, FileMode.Open, FileAccess.Read, FileShare.Read);
+                if (!EnvironmentHelper.VerifyFileSignature(openVPNExecutable))
+                {
+                    configFileStream.Close();
+                    openVPNStream.Close();
+
+                    serviceAccessMutex.Release();
+
+                    return ViscosityService.Properties.Settings.Default.kViscosityServiceErrorCannotStartInvalidOpenVPN;
+                }
+
+                viscosity.Start();
+                startedLine = String.Concat(index, ViscosityService.Properties.Settings.Default.kViscosityTokenStart, viscosity.StandardOutput.ReadLine());
+                try
+                {
+                    configFileStream.Close();
+                }
+                catch
+                {
+                }
+
+                openVPNStream.Close();
             }
             catch
             {
+                // Whatever fails while the service is held lets the next caller in.
+                serviceAccessMutex.Release();
+                throw;
             }
-
-            openVPNStream.Close();
 
             serviceAccessMutex.Release();
 
@@ -312,7 +322,7 @@ namespace ViscosityService
 
                         RegistryKey k = Registry.LocalMachine.OpenSubKey(ViscosityService.Properties.Settings.Default.interfaceKey + ni.Id, false);
 
-                        if (!string.IsNullOrEmpty(k.GetValue(ViscosityService.Properties.Settings.Default.dhcpDNSServerKeyName).ToString()))
+                        if (!string.IsNullOrEmpty(k?.GetValue(ViscosityService.Properties.Settings.Default.dhcpDNSServerKeyName)?.ToString()))
                         {
                             foreach (IPAddress address in dnsAddresses)
                             {
@@ -415,7 +425,7 @@ namespace ViscosityService
                     else { currentChar = '"'; }
                 }
 
-                if (currentChar == ' ' && !inQuotes)
+                if (char.IsWhiteSpace(currentChar) && !inQuotes)
                 {
                     if (components[components.Count - 1] != String.Empty)
                     {
@@ -475,65 +485,74 @@ namespace ViscosityService
             Devcon.StartInfo.FileName = devconExecutablePath;
             Devcon.StartInfo.Arguments = ViscosityService.Properties.Settings.Default.devconCreateNetworkDeviceArgumentName;
 
-            FileStream tapFileStream = new FileStream(tapControlExecutablePath, FileMode.Open, FileAccess.Read, FileShare.Read);
-            FileStream devconFileStream = new FileStream(devconExecutablePath, FileMode.Open, FileAccess.Read, FileShare.Read);
-
-            if (!EnvironmentHelper.VerifyFileSignature(tapControlExecutablePath))
+            string networkAdapterGUID;
+            try
             {
+                FileStream tapFileStream = new FileStream(tapControlExecutablePath, FileMode.Open, FileAccess.Read, FileShare.Read);
+                FileStream devconFileStream = new FileStream(devconExecutablePath, FileMode.Open, FileAccess.Read, FileShare.Read);
+
+                if (!EnvironmentHelper.VerifyFileSignature(tapControlExecutablePath))
+                {
+                    tapFileStream.Close();
+                    devconFileStream.Close();
+
+                    serviceAccessMutex.Release();
+                    return ViscosityService.Properties.Settings.Default.kViscosityServiceErrorNoTapControlEXE;
+                }
+
+                if (!EnvironmentHelper.VerifyFileSignature(devconExecutablePath))
+                {
+                    tapFileStream.Close();
+                    devconFileStream.Close();
+
+                    serviceAccessMutex.Release();
+                    return ViscosityService.Properties.Settings.Default.kviscocityServiceErrorNoDevconEXE;
+                }
+
+                TAPControl.Start();
+                oldAdapterList = TAPControl.StandardOutput.ReadToEnd();
+                TAPControl.WaitForExit();
+
+                Devcon.Start();
+                Devcon.StandardOutput.ReadToEnd();
+                Devcon.WaitForExit();
+
+                TAPControl.Start();
+                newAdapterList = TAPControl.StandardOutput.ReadToEnd();
+                TAPControl.WaitForExit();
+
                 tapFileStream.Close();
                 devconFileStream.Close();
 
-                serviceAccessMutex.Release();
-                return ViscosityService.Properties.Settings.Default.kViscosityServiceErrorNoTapControlEXE;
+                string[] newDriversArray = Regex.Split(oldAdapterList, ViscosityService.Properties.Settings.Default.kViscosityTokenEnd);
+                string[] oldDriversArray = Regex.Split(newAdapterList, ViscosityService.Properties.Settings.Default.kViscosityTokenEnd);
+
+                string createdDriverTextLine = String.Empty;
+
+                var difference = oldDriversArray.Except(newDriversArray);
+
+                foreach (string lineString in difference)
+                {
+                    createdDriverTextLine = lineString;
+                    break;
+                }
+
+                if (createdDriverTextLine == String.Empty)
+                {
+                    serviceAccessMutex.Release();
+                    return ViscosityService.Properties.Settings.Default.kViscosityErrorTAPDriversNotInstalledCouldNotRenameInterface;
+                }
+
+                string[] parsedString = createdDriverTextLine.Split(' ');
+                networkAdapterGUID = parsedString[parsedString.Count() - 1];
+
+                renameNetworkAdapter(networkAdapterGUID, name);
             }
-
-            if (!EnvironmentHelper.VerifyFileSignature(devconExecutablePath))
-            {
-                tapFileStream.Close();
-                devconFileStream.Close();
-
-                serviceAccessMutex.Release();
-                return ViscosityService.Properties.Settings.Default.kviscocityServiceErrorNoDevconEXE;
-            }
-
-            TAPControl.Start();
-            oldAdapterList = TAPControl.StandardOutput.ReadToEnd();
-            TAPControl.WaitForExit();
-
-            Devcon.Start();
-            Devcon.StandardOutput.ReadToEnd();
-            Devcon.WaitForExit();
-
-            TAPControl.Start();
-            newAdapterList = TAPControl.StandardOutput.ReadToEnd();
-            TAPControl.WaitForExit();
-
-            tapFileStream.Close();
-            devconFileStream.Close();
-
-            string[] newDriversArray = Regex.Split(oldAdapterList, ViscosityService.Properties.Settings.Default.kViscosityTokenEnd);
-            string[] oldDriversArray = Regex.Split(newAdapterList, ViscosityService.Properties.Settings.Default.kViscosityTokenEnd);
-
-            string createdDriverTextLine = String.Empty;
-
-            var difference = oldDriversArray.Except(newDriversArray);
-
-            foreach (string lineString in difference)
-            {
-                createdDriverTextLine = lineString;
-                break;
-            }
-
-            if (createdDriverTextLine == String.Empty)
+            catch
             {
                 serviceAccessMutex.Release();
-                return ViscosityService.Properties.Settings.Default.kViscosityErrorTAPDriversNotInstalledCouldNotRenameInterface;
+                throw;
             }
-
-            string[] parsedString = createdDriverTextLine.Split(' ');
-            string networkAdapterGUID = parsedString[parsedString.Count() - 1];
-
-            renameNetworkAdapter(networkAdapterGUID, name);
 
             serviceAccessMutex.Release();
 
@@ -814,7 +833,15 @@ namespace ViscosityService
                 IPStartInfo.UseShellExecute = false;
                 IPStartInfo.FileName = ViscosityService.Properties.Settings.Default.commandNetworkConfiguration;
                 IPStartInfo.Arguments = string.Format(ViscosityService.Properties.Settings.Default.kViscosityArgumentBlockingSleep, name);
-                Process.Start(IPStartInfo).WaitForExit();
+                try
+                {
+                    Process.Start(IPStartInfo).WaitForExit();
+                }
+                catch
+                {
+                    serviceAccessMutex.Release();
+                    throw;
+                }
             }
             
             serviceAccessMutex.Release();
@@ -1067,11 +1094,13 @@ namespace ViscosityService
                 {
                     try
                     {
-                        RegistryKey sub = Registry.LocalMachine.OpenSubKey(key + @"\" + subKey);
-                        string alias = sub.GetValue("Description").ToString();
-                        if(alias == name)
+                        using (RegistryKey sub = Registry.LocalMachine.OpenSubKey(key + @"\" + subKey))
                         {
-                            k.DeleteSubKey(subKey);
+                            string alias = sub.GetValue("Description").ToString();
+                            if(alias == name)
+                            {
+                                k.DeleteSubKey(subKey);
+                            }
                         }
                     }
                     catch (Exception)
