@@ -156,8 +156,12 @@ public class DialogTests
             Assert.True(WaitFor(() => user.Count == 1 && messages.Count == 1));
             AppWindow.Instance.BeginInvoke((Action)(() => { field(-815000333).Text = "127.0.0.1:8080"; ((Button)field(-814993371)).PerformClick(); }));
             Assert.True(WaitFor(() => user.Count == 2 && messages.Count == 2));
+            // A server with a space makes no address (here no address is made: its scheme is a hidden string).
+            AppWindow.Instance.BeginInvoke((Action)(() => { field(-815000333).Text = "vpn example.com"; field(-814993388).Text = "user"; ((Button)field(-814993371)).PerformClick(); }));
+            Assert.True(WaitFor(() => user.Count == 3 && messages.Count == 3));
         }
         onWindow(() => { form.Close(); return null; });
+        Assert.Equal(messages[0], messages[2]);
         Assert.Equal(Localizer.Translate(D(-814994195), D(-814994426)) + "|" + Localizer.Translate(D(-814994398), D(-814994361)), messages[0]);
         Assert.Equal(Localizer.Translate(D(-814994012), D(-814993986)) + "|" + Localizer.Translate(D(-814993963), D(-814993941)), messages[1]);
     }

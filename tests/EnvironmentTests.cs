@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
@@ -40,6 +42,14 @@ public class EnvironmentTests
         SettingsStore.SetValue(key, "<\"kept\" & \n>");
         SettingsStore.Load();
         Assert.Equal("<\"kept\" & \n>", SettingsStore.GetValue(key));
+
+        // A save that cannot write (a folder stands where the file goes) fails, and the next save still writes.
+        File.Delete(OptionsPath);
+        Directory.CreateDirectory(OptionsPath);
+        Assert.ThrowsAny<Exception>(() => SettingsStore.Save());
+        Directory.Delete(OptionsPath);
+        Assert.True(Task.Run(() => SettingsStore.Save()).Wait(10000));
+        Assert.True(File.Exists(OptionsPath));
     });
 
     // The file lies beside the program; in the test process that is the test's bin folder.
@@ -219,6 +229,25 @@ public class EnvironmentTests
     [Fact]
     public void TheMessageDialogAnswersItsDismissButton() =>
         Assert.Equal(new object[] { true, false, DialogResult.OK }, ShowAndClick(false, false, dialog => dialog.DismissButton));
+
+    // The banner's font shrinks until a long message fits, and stops at the smallest size.
+    [Fact]
+    public void TheMessageDialogsBannerTakesALongMessage()
+    {
+        Func<bool> paint = () =>
+        {
+            using (MessageDialog dialog = new MessageDialog())
+            using (Bitmap image = new Bitmap(dialog.BannerPicture.Width, dialog.BannerPicture.Height))
+            {
+                dialog.SetMessageText(string.Concat(Enumerable.Repeat("word ", 400)));
+                dialog.BannerPicture.DrawToBitmap(image, new Rectangle(Point.Empty, image.Size));
+                return true;
+            }
+        };
+        AppWindow window = AppWindow.Instance;
+        IAsyncResult painted = window != null && window.IsHandleCreated ? window.BeginInvoke(paint) : paint.BeginInvoke(null, null);
+        Assert.True(painted.AsyncWaitHandle.WaitOne(30000));
+    }
 
     [Fact]
     public void TheOtherButtonsAnswerAsTheirLayoutSays()

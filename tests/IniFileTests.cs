@@ -32,4 +32,18 @@ public class IniFileTests
             File.Delete(path);
         }
     }
+
+    // A bare key, and a list field repeated bare and then with words, are kept and written back.
+    [Fact]
+    public void BareKeysAndRepeatedListFieldsAreKept()
+    {
+        string list = StringResolver.DecodeString(-814982110), path = Path.GetTempFileName();
+        var profile = new ConfigFile(null, true, list + " a\n" + list + "\n" + list + " b c\n" + list + "\nnobind\n");
+        Assert.Equal(new List<string> { null, "b", "c", null }, profile.GetMultiValue(list));
+        Assert.Equal(new List<string> { null }, profile.GetMultiValue("nobind"));
+        profile.SetFilePath(path);
+        profile.Save();
+        Assert.Contains("nobind" + LineEnd, File.ReadAllText(path));
+        File.Delete(path);
+    }
 }

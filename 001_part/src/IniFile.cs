@@ -139,9 +139,8 @@ public class IniFile
         if (FilePath == null) return;
 
         // The false argument overwrites the file instead of appending.
-        var writer = new System.IO.StreamWriter(FilePath, false);
-        writer.Write(text);
-        writer.Close();
+        using (var writer = new System.IO.StreamWriter(FilePath, false))
+            writer.Write(text);
     }
 
     /// <summary>
@@ -155,23 +154,21 @@ public class IniFile
         if (SourceText == null)
         {
             try {
-                var reader = new System.IO.StreamReader(FilePath);
-
-                var content = reader.ReadToEnd();
-                lines = content.Split('\n');
-
-                reader.Close();
+                using (var reader = new System.IO.StreamReader(FilePath))
+                {
+                    var content = reader.ReadToEnd();
+                    lines = content.Split('\n');
+                }
             } catch {
                 // A single retry after a one-second pause covers a file briefly locked by another
                 // writer; if the retry fails too, nothing is parsed and no error is raised.
                 System.Threading.Thread.Sleep(1000);
                 try {
-                    var retryReader = new System.IO.StreamReader(FilePath);
-
-                    var retryContent = retryReader.ReadToEnd();
-                    lines = retryContent.Split('\n');
-
-                    retryReader.Close();
+                    using (var retryReader = new System.IO.StreamReader(FilePath))
+                    {
+                        var retryContent = retryReader.ReadToEnd();
+                        lines = retryContent.Split('\n');
+                    }
                 } catch {
                     return;
                 }
@@ -229,12 +226,12 @@ public class IniFile
                 if (PlainValues.ContainsKey(key))
                 {
                     // A list field seen for the first time goes into PlainValues; repeats go into
-                    // MultiValues. If a repeat has no arguments, AddRange receives null and
-                    // throws.
+                    // MultiValues. A repeat with no arguments adds a null entry, which Save writes
+                    // as the bare key.
                     if (MultiValues.ContainsKey(key))
-                        MultiValues[key].AddRange(args);
+                        MultiValues[key].AddRange(args ?? new List<string> { null });
                     else
-                        MultiValues[key] = args;
+                        MultiValues[key] = args ?? new List<string> { null };
                 }
                 else
                 {
@@ -250,8 +247,7 @@ public class IniFile
                 // No Value
                 if (args == null)
                 {
-                    // A bare key is recorded only when the key already has a multi-value list, so
-                    // a first bare occurrence is dropped.
+                    // A bare key is recorded as a null entry, which Save writes as the bare key.
                     if (MultiValues.ContainsKey(key))
                     {
                         if (MultiValues[key] != null)
@@ -259,6 +255,8 @@ public class IniFile
                         else
                             MultiValues[key] = null;
                     }
+                    else
+                        MultiValues[key] = new List<string> { null };
                 }
                 // Value
                 else
@@ -287,6 +285,7 @@ public class IniFile
     {
         // Check
         var inQuotes = false;
+        var quote = '"';
         // The list starts with one empty part, so empty input returns a list holding one empty
         // string, never an empty list.
         var parts = new List<string> { string.Empty };
@@ -307,11 +306,11 @@ public class IniFile
 
             // Ignore these next characters if in double quotes (")
             var ch = c;
-            // Single and double quotes toggle the same state, so an opening quote of one kind is
-            // closed by either kind.
-            if (ch == '"' || ch == '\'')
+            // Single and double quotes both open a quoted part, which only the same kind closes.
+            if ((ch == '"' || ch == '\'') && (!inQuotes || ch == quote))
             {
                 inQuotes = !inQuotes;
+                quote = ch;
 
                 // Escape Removing
                 if (!keepQuotes) continue;

@@ -297,10 +297,11 @@ public sealed class MessageDialog : Form
         int textWidth = (int)measured.Width;
         int overflow = textWidth - (BannerPicture.Width - 89);
 
-        while (overflow > 0)
+        while (overflow > 0 && fontSize > 1)
         {
             fontSize--;
 
+            if (font != Control.DefaultFont) font.Dispose();
             font = FontHelper.CreateFont(StringResolver.DecodeString(-815004953), (float)fontSize, FontStyle.Regular, GraphicsUnit.Pixel, (byte)0);
             var remeasured = e.Graphics.MeasureString(GetMessageText(), font, BannerPicture.Width);
 
@@ -310,6 +311,7 @@ public sealed class MessageDialog : Form
         }
 
         var finalSize = e.Graphics.MeasureString(GetMessageText(), font, BannerPicture.Width);
+        if (font != Control.DefaultFont) font.Dispose();
 
         int textHeight = (int)finalSize.Height;
 
@@ -342,7 +344,7 @@ public sealed class MessageDialog : Form
 
         if (GetShowOption())
         {
-            OptionCheckBox.Location = ScalePoint(96, MessageLabel.Height + MessageLabel.Location.Y + 10);
+            OptionCheckBox.Location = new Point(Convert.ToInt32(96 * scale), MessageLabel.Height + MessageLabel.Location.Y + Convert.ToInt32(10 * scale));
 
             Height += 25;
         }

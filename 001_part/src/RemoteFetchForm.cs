@@ -311,6 +311,13 @@ public sealed class RemoteFetchForm : Form
 		string u = schema + escapedUsername + StringResolver.DecodeString(-814998941) + escapedPassword + StringResolver.DecodeString(-814994130) + hostname + StringResolver.DecodeString(-814998941) + port + StringResolver.DecodeString(-815002775);
 		string url = u + StringResolver.DecodeString(-814994122);
 
+		// A server the address cannot hold, e.g. one with a space, is refused here as an empty one is.
+		if (!Uri.TryCreate(url, UriKind.Absolute, out _))
+		{
+			AppEnvironment.ShowOptionsDialog(Localizer.Translate(StringResolver.DecodeString(-814994195), StringResolver.DecodeString(-814994426)), Localizer.Translate(StringResolver.DecodeString(-814994398), StringResolver.DecodeString(-814994361)), false, null, null, true, false, false, false, false, false);
+			return;
+		}
+
 		progressBar.Visible = true;
 		loginButton.Enabled = false;
 		progressBar.BringToFront();
@@ -358,11 +365,12 @@ RemoteCertificateValidationCallback(ValidateServerCertificate);
 
 		try
 		{
-			HttpWebResponse response = (HttpWebResponse)req.GetResponse();
-			Stream resStream = response.GetResponseStream();
-			StreamReader sr = new StreamReader(resStream);
-			xmlString = sr.ReadToEnd();
-			statusCode = (int)response.StatusCode;
+			using (HttpWebResponse response = (HttpWebResponse)req.GetResponse())
+			using (StreamReader sr = new StreamReader(response.GetResponseStream()))
+			{
+				xmlString = sr.ReadToEnd();
+				statusCode = (int)response.StatusCode;
+			}
 		}
 		catch (WebException ex)
 		{
@@ -375,6 +383,7 @@ RemoteCertificateValidationCallback(ValidateServerCertificate);
 			else
 			{
 				statusCode = (int)((HttpWebResponse)ex.Response).StatusCode;
+				ex.Response.Close();
 			}
 		}
 

@@ -117,10 +117,15 @@ public static class SettingsStore
 	/// </summary>
 	public static void Save()
 	{
-		// If SaveSettings throws, Release is never reached and every later Save blocks.
 		fileLock.WaitOne();
-		XmlConfigFile.SaveSettings(optionsPath, Values, Entries);
-		fileLock.Release();
+		try
+		{
+			XmlConfigFile.SaveSettings(optionsPath, Values, Entries);
+		}
+		finally
+		{
+			fileLock.Release();
+		}
 	}
 
 	/// <summary>
