@@ -687,7 +687,8 @@ public sealed class MainForm : Form
 		graphics.DrawLine(pen, num4 + num5 * 2, num3, num4 + num5 * 2, num);
 		graphics.DrawLine(pen, num4 + num5 * 3, num3, num4 + num5 * 3, num);
 		graphics.DrawLine(pen, num2, num3, num2, num);
-		graphics.DrawString(StringResolver.DecodeString(-815004463), FontHelper.CreateFont(StringResolver.DecodeString(-815004455), 8f, FontStyle.Bold, GraphicsUnit.Point, 0), solidBrush3, num4, num - 14);
+		var font = FontHelper.CreateFont(StringResolver.DecodeString(-815004455), 8f, FontStyle.Bold, GraphicsUnit.Point, 0);
+		graphics.DrawString(StringResolver.DecodeString(-815004463), font, solidBrush3, num4, num - 14);
 		graphics.FillRectangle(solidBrush2, num4, num + 15, 10, 10);
 		graphics.DrawRectangle(pen2, num4, num + 15, 10, 10);
 		
@@ -701,9 +702,16 @@ public sealed class MainForm : Form
 		graphics.DrawRectangle(pen, num4, num + 15, 10, 10);
 		this.secondLegendCaption.Location = new Point(num4 + 20, num + 15);
 		this.secondLegendValue.Location = new Point(num4 + 20 + this.secondLegendCaption.Width, num + 15);
+		// The replaced image is always a bitmap drawn here, never a shared resource.
+		var oldImage = this.barGraphPanel.BackgroundImage;
 		this.barGraphPanel.BackgroundImage = bitmap;
 		this.barGraphPanel.BackgroundImageLayout = ImageLayout.None;
+		oldImage?.Dispose();
 		graphics.Dispose();
+		if (font != Control.DefaultFont)
+		{
+			font.Dispose();
+		}
 		pen.Dispose();
 		pen2.Dispose();
 		solidBrush.Dispose();
@@ -811,10 +819,18 @@ public sealed class MainForm : Form
 			graphics.FillPath(solidBrush2, graphicsPath);
 		}
 		graphics.SmoothingMode = SmoothingMode.None;
-		graphics.DrawString(this.FormatBytes(this.peakValue, 2), FontHelper.CreateFont(StringResolver.DecodeString(-815004455), 8f, FontStyle.Bold, GraphicsUnit.Point, 0), solidBrush3, num6, num5);
+		var font = FontHelper.CreateFont(StringResolver.DecodeString(-815004455), 8f, FontStyle.Bold, GraphicsUnit.Point, 0);
+		graphics.DrawString(this.FormatBytes(this.peakValue, 2), font, solidBrush3, num6, num5);
+		// The replaced image is always a bitmap drawn here, never a shared resource.
+		var oldImage = this.lineGraphPicture.BackgroundImage;
 		this.lineGraphPicture.BackgroundImage = bitmap;
 		this.lineGraphPicture.BackgroundImageLayout = ImageLayout.None;
+		oldImage?.Dispose();
 		graphics.Dispose();
+		if (font != Control.DefaultFont)
+		{
+			font.Dispose();
+		}
 		pen.Dispose();
 		pen2.Dispose();
 		solidBrush.Dispose();
@@ -1160,7 +1176,7 @@ public sealed class MainForm : Form
 			return;
 		}
 		this.itemIcon.Image = monitor.GetStatusImage();
-		this.titleLabel.Text = monitor.GetStateName();
+		this.titleLabel.Text = Localizer.Translate(monitor.GetStateName(), string.Empty);
 		
 		// On disconnect the info labels are blanked, the totals are refreshed and the graph
 		// history is wiped. A failed state only blanks the labels and keeps the graph.

@@ -275,7 +275,12 @@ public sealed class StartupForm : Form
         while (!sizeFound)
         {
             fontSize--;
-            sizeFound = AppEnvironment.MeasureTextSize(description, FontHelper.CreateFont(StringResolver.DecodeString(-815004953), fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0), bounds.Width).Height < bounds.Height;
+            Font measureFont = FontHelper.CreateFont(StringResolver.DecodeString(-815004953), fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0);
+            sizeFound = AppEnvironment.MeasureTextSize(description, measureFont, bounds.Width).Height < bounds.Height;
+            if (measureFont != Control.DefaultFont)
+            {
+                measureFont.Dispose();
+            }
         }
         pth11.AddString(description, FontHelper.GetFontFamily(StringResolver.DecodeString(-815004953)), 0, fontSize, bounds, StringFormat.GenericDefault);
 
@@ -341,7 +346,12 @@ public sealed class StartupForm : Form
         while (!sizeFound)
         {
             fontSize--;
-            sizeFound = AppEnvironment.MeasureTextSize(description, FontHelper.CreateFont(StringResolver.DecodeString(-815004953), fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0), bounds.Width).Height < bounds.Height;
+            Font measureFont = FontHelper.CreateFont(StringResolver.DecodeString(-815004953), fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0);
+            sizeFound = AppEnvironment.MeasureTextSize(description, measureFont, bounds.Width).Height < bounds.Height;
+            if (measureFont != Control.DefaultFont)
+            {
+                measureFont.Dispose();
+            }
         }
         pth11.AddString(description, FontHelper.GetFontFamily(StringResolver.DecodeString(-815004953)), 0, fontSize, bounds, StringFormat.GenericDefault);
 
@@ -399,8 +409,13 @@ public sealed class StartupForm : Form
         while (!sizeFound)
         {
             fontSize--;
-            measured = AppEnvironment.MeasureTextSize(title, FontHelper.CreateFont(StringResolver.DecodeString(-815004953), fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0), bounds.Width);
+            Font measureFont = FontHelper.CreateFont(StringResolver.DecodeString(-815004953), fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0);
+            measured = AppEnvironment.MeasureTextSize(title, measureFont, bounds.Width);
             sizeFound = measured.Height < bounds.Height;
+            if (measureFont != Control.DefaultFont)
+            {
+                measureFont.Dispose();
+            }
         }
         pth7.AddString(title, FontHelper.GetFontFamily(StringResolver.DecodeString(-815004953)), 0, fontSize, bounds, StringFormat.GenericDefault);
 

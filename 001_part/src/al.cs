@@ -810,11 +810,17 @@ public sealed class PasswordDialog : Form
         // Draw our right-side text.
 private void HeaderPictureBox_Paint(object sender, PaintEventArgs e)
 {
-    // The font size is in pixels and scaled, for example 10 x 1.5 = 15 pixels.
-    Font font = FontHelper.CreateFont(StringResolver.DecodeString(-815004953), Convert.ToInt32(10 * scaleFactor), System.Drawing.FontStyle.Regular, GraphicsUnit.Pixel, 0);
+    // The font size is in pixels and scaled, for example 15 x 1.5 = 22.5, rounded to 22 pixels,
+    // the same size the text is drawn at below.
+    Font font = FontHelper.CreateFont(StringResolver.DecodeString(-815004953), Convert.ToInt32(15 * scaleFactor), System.Drawing.FontStyle.Regular, GraphicsUnit.Pixel, 0);
 
     SizeF textSize = e.Graphics.MeasureString(Localizer.Translate(StringResolver.DecodeString(-814992089), string.Empty), font, HeaderPictureBox.Width);
     int textHeight = (int)e.Graphics.MeasureString(Localizer.Translate(StringResolver.DecodeString(-814992089), string.Empty), font, HeaderPictureBox.Width).Height;
+    // The shared default font, returned when the font cannot be created, is not disposed.
+    if (font != Control.DefaultFont)
+    {
+        font.Dispose();
+    }
 
     // The text starts one pixel to the right of the logo's right edge.
     int x = LogoBox.Location.X + LogoBox.Width + 1;
