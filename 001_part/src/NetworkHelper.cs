@@ -94,9 +94,10 @@ internal static partial class NetworkHelper
     /// </summary>
     static void RaiseChange(object sender)
     {
-        if (NetworkHelper.HasNetworkChanged() && NetworkHelper.changeHandlers != null)
+        NetworkHelper.ChangeHandler handlers = NetworkHelper.changeHandlers;
+        if (NetworkHelper.HasNetworkChanged() && handlers != null)
         {
-            NetworkHelper.changeHandlers(sender, new System.EventArgs());
+            handlers(sender, new System.EventArgs());
         }
     }
 
@@ -329,16 +330,19 @@ internal static partial class NetworkHelper
         string fullname = StringResolver.DecodeString(-814981346);
         try
         {
-            System.Management.ManagementObjectSearcher managementObjectSearcher;
-            managementObjectSearcher = new System.Management.ManagementObjectSearcher(StringResolver.DecodeString(-814981295), StringResolver.DecodeString(-814981278));
-            System.Management.ManagementObjectCollection managementObjectCollection;
-            managementObjectCollection = managementObjectSearcher.Get();
-            foreach (System.Management.ManagementObject managementObject in managementObjectCollection)
+            using (System.Management.ManagementObjectSearcher managementObjectSearcher = new System.Management.ManagementObjectSearcher(StringResolver.DecodeString(-814981295), StringResolver.DecodeString(-814981278)))
+            using (System.Management.ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get())
             {
-                if (managementObject[StringResolver.DecodeString(-814982006)].ToString() == StringResolver.DecodeString(-814981346) && managementObject[StringResolver.DecodeString(-815002125)].ToString() == StringResolver.DecodeString(-814981346) && !exclude_list.Contains(managementObject[StringResolver.DecodeString(-814981992)].ToString()))
+                foreach (System.Management.ManagementObject managementObject in managementObjectCollection)
                 {
-                    fullname = managementObject[StringResolver.DecodeString(-814981992)].ToString();
-                    break;
+                    using (managementObject)
+                    {
+                        if (managementObject[StringResolver.DecodeString(-814982006)].ToString() == StringResolver.DecodeString(-814981346) && managementObject[StringResolver.DecodeString(-815002125)].ToString() == StringResolver.DecodeString(-814981346) && !exclude_list.Contains(managementObject[StringResolver.DecodeString(-814981992)].ToString()))
+                        {
+                            fullname = managementObject[StringResolver.DecodeString(-814981992)].ToString();
+                            break;
+                        }
+                    }
                 }
             }
         }
@@ -368,28 +372,31 @@ internal static partial class NetworkHelper
         bool result;
         try
         {
-            System.Management.ManagementObjectSearcher managementObjectSearcher;
-            managementObjectSearcher = new System.Management.ManagementObjectSearcher(StringResolver.DecodeString(-814981295), StringResolver.DecodeString(-814981278));
-            System.Management.ManagementObjectCollection managementObjectCollection;
-            managementObjectCollection = managementObjectSearcher.Get();
-            foreach (System.Management.ManagementObject managementObject in managementObjectCollection)
+            using (System.Management.ManagementObjectSearcher managementObjectSearcher = new System.Management.ManagementObjectSearcher(StringResolver.DecodeString(-814981295), StringResolver.DecodeString(-814981278)))
+            using (System.Management.ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get())
             {
-                // The second property may hold either of two accepted values, while the first must
-                // equal the marker. Objects that fail this are skipped.
-                if (managementObject[StringResolver.DecodeString(-814982006)].ToString() != StringResolver.DecodeString(-814981346) || (managementObject[StringResolver.DecodeString(-815002125)].ToString() != StringResolver.DecodeString(-814981346) && managementObject[StringResolver.DecodeString(-815002125)].ToString() != StringResolver.DecodeString(-814981970)))
+                foreach (System.Management.ManagementObject managementObject in managementObjectCollection)
                 {
-                    continue;
-                }
-                if (managementObject[StringResolver.DecodeString(-814981992)].ToString() == ip)
-                {
-                    result = true;
-                    return result;
-                }
-                // The port is compared as decimal text against the property's string form.
-                if (managementObject[StringResolver.DecodeString(-814981954)].ToString() == port.ToString())
-                {
-                    result = true;
-                    return result;
+                    using (managementObject)
+                    {
+                        // The second property may hold either of two accepted values, while the
+                        // first must equal the marker. Objects that fail this are skipped.
+                        if (managementObject[StringResolver.DecodeString(-814982006)].ToString() != StringResolver.DecodeString(-814981346) || (managementObject[StringResolver.DecodeString(-815002125)].ToString() != StringResolver.DecodeString(-814981346) && managementObject[StringResolver.DecodeString(-815002125)].ToString() != StringResolver.DecodeString(-814981970)))
+                        {
+                            continue;
+                        }
+                        if (managementObject[StringResolver.DecodeString(-814981992)].ToString() == ip)
+                        {
+                            result = true;
+                            return result;
+                        }
+                        // The port is compared as decimal text against the property's string form.
+                        if (managementObject[StringResolver.DecodeString(-814981954)].ToString() == port.ToString())
+                        {
+                            result = true;
+                            return result;
+                        }
+                    }
                 }
             }
         }
