@@ -116,9 +116,8 @@ public static class ProfileScanner
             // option is set is deleted.
             foreach (var _item in _ConfigsList.Values)
             {
-                if (_item.GetBooleanOption())
+                if (_item.GetBooleanOption() && Delete_Configuration(_item.GetDirectory()))
                 {
-                    Delete_Configuration(_item.GetDirectory());
                     __ConfigsKeys.Remove(_item.GetMainValue());
                 }
             }
@@ -163,10 +162,10 @@ public static class ProfileScanner
                     string _ExistingServer_Key   = _ClientConfig.GetSetting(@"[server]");
 
                     // With custom_endpoint set, an imported file whose [server] key matches an
-                    // installed config replaces it, and the old directory is deleted first.
-                    if (custom_endpoint && _ExistingServer_Key != string.Empty && _ConfigsList.ContainsKey(_ExistingServer_Key))
+                    // installed config replaces it, and the old directory is deleted first. If it
+                    // cannot be deleted, its key stays in the list of taken names.
+                    if (custom_endpoint && _ExistingServer_Key != string.Empty && _ConfigsList.ContainsKey(_ExistingServer_Key) && Delete_Configuration(_ConfigsList[_ExistingServer_Key].GetDirectory()))
                     {
-                        Delete_Configuration(_ConfigsList[_ExistingServer_Key].GetDirectory());
                         __ConfigsKeys.Remove(_ExistingServer_Key);
                     }
 
@@ -202,7 +201,7 @@ public static class ProfileScanner
         }
     }
 
-    private static void Delete_Configuration(string path)
+    private static bool Delete_Configuration(string path)
     {
         try
         {
@@ -211,8 +210,8 @@ public static class ProfileScanner
         catch
         {
             // If the delete fails, the tree node is kept, so the tree and the disk stay
-            // consistent.
-            return;
+            // consistent, and the caller keeps the config's key.
+            return false;
         }
 
         // The config title is the last path segment. A path with no backslash gives the whole
@@ -221,6 +220,7 @@ public static class ProfileScanner
         string _Config_Title = _Path_Split[_Path_Split.Length - 1];
 
         _Root.RemoveNamedChild(_Config_Title, null);
+        return true;
     }
 
     private static void Load_Configs(out Dictionary<string, IniFile> dict, out List<string> keys)

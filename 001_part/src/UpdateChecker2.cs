@@ -12,6 +12,8 @@ internal sealed class UpdateChecker2
 
     private System.Threading.TimerCallback checkCallback;
 
+    private readonly object checkLock = new object();
+
     public UpdateChecker2()
     {
         try
@@ -21,7 +23,7 @@ internal sealed class UpdateChecker2
         catch
         {
             lastCheckTime = 0L;
-            SaveState();
+            SettingsStore.SetValue(StringResolver.DecodeString(-814966182), lastCheckTime.ToString());
         }
         try
         {
@@ -30,7 +32,7 @@ internal sealed class UpdateChecker2
         catch
         {
             lastSuccessTime = 0L;
-            SaveState();
+            SettingsStore.SetValue(StringResolver.DecodeString(-814966145), lastSuccessTime.ToString());
         }
         try
         {
@@ -109,43 +111,46 @@ internal sealed class UpdateChecker2
 
     private void RunCheck()
     {
-        if (string.IsNullOrEmpty(updateUrl) || !updateUrl.StartsWith(StringResolver.DecodeString(-814994041)))
+        lock (checkLock)
         {
-            return;
-        }
-        if (ProfileManager.HasBusyItem())
-        {
-            return;
-        }
-        if (ProfileManager.HasRunningItem())
-        {
-            System.Threading.Thread.Sleep(5000);
-        }
-        bool networkRestricted = false;
-        foreach (NetworkMonitor monitor in ProfileManager.Items.Values)
-        {
-            if (monitor.GetState() == NetworkMonitor.StateConnected)
+            if (string.IsNullOrEmpty(updateUrl) || !updateUrl.StartsWith(StringResolver.DecodeString(-814994041)))
             {
-                if (monitor.GetSettings().GetOptionEnabled() || NetworkHelper.HasAdapterMatching(monitor.fallbackAddress, monitor.retryCount))
+                return;
+            }
+            if (ProfileManager.HasBusyItem())
+            {
+                return;
+            }
+            if (ProfileManager.HasRunningItem())
+            {
+                System.Threading.Thread.Sleep(5000);
+            }
+            bool networkRestricted = false;
+            foreach (NetworkMonitor monitor in ProfileManager.Items.Values)
+            {
+                if (monitor.GetState() == NetworkMonitor.StateConnected)
                 {
-                    networkRestricted = true;
+                    if (monitor.GetSettings().GetOptionEnabled() || NetworkHelper.HasAdapterMatching(monitor.fallbackAddress, monitor.retryCount))
+                    {
+                        networkRestricted = true;
+                    }
                 }
             }
+            if (!IsCheckDue(networkRestricted))
+            {
+                return;
+            }
+            string downloadUrl;
+            int version;
+            if (TryGetUpdate(out downloadUrl, out version))
+            {
+                InstallUpdate(downloadUrl, version);
+                return;
+            }
+            lastCheckTime = AppEnvironment.ToUnixTime(System.DateTime.Now);
+            SaveState();
+            checkTimer.Change(3600000, 3600000);
         }
-        if (!IsCheckDue(networkRestricted))
-        {
-            return;
-        }
-        string downloadUrl;
-        int version;
-        if (TryGetUpdate(out downloadUrl, out version))
-        {
-            InstallUpdate(downloadUrl, version);
-            return;
-        }
-        lastCheckTime = AppEnvironment.ToUnixTime(System.DateTime.Now);
-        SaveState();
-        checkTimer.Change(3600000, 3600000);
     }
 
     private bool TryGetUpdate(out string downloadUrl, out int version)
@@ -162,6 +167,7 @@ internal sealed class UpdateChecker2
         {
             if (exception.Response != null && ((System.Net.HttpWebResponse)exception.Response).StatusCode == System.Net.HttpStatusCode.Unauthorized)
             {
+                exception.Response.Close();
                 try
                 {
                     System.Net.HttpWebRequest authRequest = CreateRequest(updateUrl);
@@ -309,6 +315,8 @@ internal sealed class UpdateChecker2
                 }
                 catch
                 {
+                    output.Close();
+                    input.Close();
                     DeleteDirectory(tempDirectory);
                     return;
                 }
