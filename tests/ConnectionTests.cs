@@ -101,6 +101,63 @@ public class ConnectionTests
         }
     }
 
+    // A disconnect that comes while the management link is being set up (the helper's port
+    // answers late: its queue is full) ends the session: the stop goes out, the link is closed.
+    [Fact]
+    public void DisconnectWhileTheManagementLinkOpensClosesIt()
+    {
+        ConnectionClient client = Client();
+        client.GetProfile().Headers.Add("127.0.0.1 1194 udp");
+        TcpListener management = new TcpListener(IPAddress.Loopback, 6060 + Convert.ToInt32(ClientWindowFixture.Key));
+        management.Start(0);
+        TcpClient filler = new TcpClient();
+        filler.Connect(IPAddress.Loopback, 6060 + Convert.ToInt32(ClientWindowFixture.Key));
+        try
+        {
+            client.ClearMessageLog();
+            OnWindow(() =>
+            {
+                AppWindow.Instance.trayIcon.ContextMenuStrip.Items.Cast<ToolStripItem>().First(item => (string)item.Tag == ClientWindowFixture.Key).PerformClick();
+                return null;
+            });
+            Assert.True(WaitFor(() => client.JoinMessageLog().Contains(StringResolver.DecodeString(-814981399))));
+            OnWindow(() => { client.Disconnect(); return null; });
+            management.AcceptTcpClient().Close();
+            IAsyncResult accepted = management.BeginAcceptTcpClient(null, null);
+            Assert.True(accepted.AsyncWaitHandle.WaitOne(10000));
+            NetworkStream link = management.EndAcceptTcpClient(accepted).GetStream();
+            link.ReadTimeout = 10000;
+            StreamReader helper = new StreamReader(link);
+            Assert.Equal(StringResolver.DecodeString(-814978137), helper.ReadLine());
+            Assert.Null(helper.ReadLine());
+            Assert.True(WaitFor(() => client.GetState() == NetworkMonitor.StateDisconnected));
+        }
+        finally
+        {
+            filler.Close();
+            management.Stop();
+            client.GetProfile().Headers.Clear();
+        }
+    }
+
+    // The stats timer of a session that ends without a stop (the helper gone) stops with it.
+    [Fact]
+    public void ASessionsStatsTimerEndsWithTheSession()
+    {
+        ConnectionClient client = Client();
+        int ticks = 0;
+        client.AddMessageListener((item, text) => Interlocked.Increment(ref ticks));
+        client.DispatchMessage(">" + StringResolver.DecodeString(-814977375) + ":1," + StringResolver.DecodeString(-814978059) + ",SUCCESS,10.8.0.6");
+        Assert.True(WaitFor(() => ticks > 0));
+        // What the end of the session's read loop does.
+        client.Restart();
+        client.SetState(NetworkMonitor.StateDisconnected);
+        Thread.Sleep(1500);
+        int after = ticks;
+        Thread.Sleep(2500);
+        Assert.Equal(after, ticks);
+    }
+
     // A state message of the management link takes the profile to connected with its address and
     // the tray's text follows; the details window follows the chosen profile and clears its log;
     // a disconnect from the catalog then stops it.

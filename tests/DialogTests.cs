@@ -105,6 +105,17 @@ public class DialogTests
             Assert.Equal(AppEnvironment.ListToolEntries("provider.so"), items);
             Assert.Equal(string.Format(D(-814976579), chosen), helper.ReadLine());
         });
+
+        // Two providers apart by a run of whitespace: a dialog each, and no empty entry.
+        ConnectionClient twoProviders = NewClient(D(-814998643) + " provider.so\t\tother.so\n");
+        WithManagement(twoProviders, helper =>
+        {
+            using (var user = new Answerer<SelectionDialog>(dialog => dialog.OkButton.PerformClick()))
+            {
+                Dispatch(twoProviders, ">" + D(-814976243) + ":" + D(-814976228));
+                Assert.Equal(2, user.Count);
+            }
+        });
     }
 
     // Job 2. A password-only request prompts; with remember the password goes to the vault, and while

@@ -44,9 +44,10 @@ public class RasTests
         return File.Exists(path) && File.ReadAllText(path).Contains("[" + entry + "]");
     }
 
-    static RasConnectionManager Connected(string folder)
+    static RasConnectionManager Connected(string folder, Action<RasConnectionConfig> setup = null)
     {
         RasConnectionConfig config = NewProfile(AppEnvironment.GetSecondaryStorePath(), folder, false);
+        setup?.Invoke(config);
         RasConnectionManager monitor = new RasConnectionManager(config);
         CredentialVault.AddEntry(monitor.GetMessageName(), config.GetFirstLineParts()[0], config.GetDeviceName(), "user", "secret");
         monitor.ConnectWorker();
@@ -70,6 +71,14 @@ public class RasTests
         RasConnectionManager monitor = Connected(folder);
         Assert.True(PhonebookHas(folder));
         Assert.True(WaitFor(monitor, NetworkMonitor.StateConnected));
+
+        // Routes and the address setting on, while no adapter here bears the entry's name.
+        RasConnectionManager routed = Connected(Path.GetRandomFileName(), config =>
+        {
+            config.SetNestedLists(new List<List<string>> { new List<string> { "10.1.0.0" }, new List<string> { "10.2.0.0" }, new List<string> { "10.3.0.0" } });
+            config.SetSetting(StringResolver.DecodeString(-815003110), StringResolver.DecodeString(-815003657));
+        });
+        Assert.True(WaitFor(routed, NetworkMonitor.StateConnected));
     }
 
     [Fact]

@@ -61,6 +61,8 @@ public sealed class ConnectionClient : NetworkMonitor
 		challengePending = false;
 		trafficCounters = new Dictionary<string, long>();
 		pendingSecrets = new Dictionary<string, SecureString>();
+		// A timer left running by a session that ended without a stop is stopped here.
+		statsTimer?.Dispose();
 		statsTimer = new System.Timers.Timer(1000d);
 		statsTimer.Elapsed += OnStatsTimerElapsed;
 		tcpClient = new TcpClient();
@@ -74,8 +76,8 @@ public sealed class ConnectionClient : NetworkMonitor
 	public void Restart()
 	{
 		// Rebuilds all per-session state from scratch, using the instance number recovered from
-		// the current port (6062 - 6060 = 2). A fresh TcpClient and timer are created, so no
-		// socket or timer is reused.
+		// the current port (6062 - 6060 = 2). A fresh TcpClient and timer are created, and the old
+		// timer is disposed, so no socket or timer is reused.
 		Initialize(baseDirectory, port - 6060, isReady, isEnabled);
 	}
 
@@ -466,6 +468,8 @@ public sealed class ConnectionClient : NetworkMonitor
 				AppEnvironment.RunScriptCommand(cancelAdapters[0], false, true);
 			}
 			SetState(StateDisconnected);
+			// Disconnect disposed the stats timer; the next session gets a new one.
+			Restart();
 			return;
 		}
 
@@ -482,7 +486,9 @@ public sealed class ConnectionClient : NetworkMonitor
 			{
 				if (!pending.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(5d), false))
 				{
+					// The timed-out client is closed, and the next try takes a new one.
 					tcpClient.Close();
+					tcpClient = new TcpClient();
 					throw new TimeoutException();
 				}
 				tcpClient.EndConnect(pending);
@@ -520,12 +526,12 @@ public sealed class ConnectionClient : NetworkMonitor
 			reader = new StreamReader(networkStream);
 			writer = new StreamWriter(networkStream);
 			// A disconnect that arrives while the connection is being set up is honoured as soon
-			// as the stream exists. The stop command is sent and the read loop is never entered.
+			// as the stream exists. The stop command is sent, the read loop returns at once and the
+			// session is torn down.
 			if (disconnectRequested)
 			{
 				WriteManagement(StringResolver.DecodeString(-814978137));
 				SetState(StateDisconnected);
-				return;
 			}
 			// Blocks until the management stream closes or a stop is requested. Everything after
 			// this point is teardown.
@@ -694,8 +700,8 @@ public sealed class ConnectionClient : NetworkMonitor
 				}
 			}
 
-			// Routes are pushed here only when there is more than one entry.
-			if (GetSettings().GetPrefixes().Count > 1)
+			// Routes are pushed here when there is at least one entry.
+			if (GetSettings().GetPrefixes().Count > 0)
 			{
 				string[] routeCommand = new string[] { StringResolver.DecodeString(-814978250), string.Join(StringResolver.DecodeString(-814978067), GetSettings().GetPrefixes().ToArray()) };
 				AppEnvironment.RunServiceCommand(routeCommand, false);
@@ -848,8 +854,12 @@ public sealed class ConnectionClient : NetworkMonitor
 		{
 			try
 			{
-				writer.WriteLine(command);
-				writer.Flush();
+				// The stats timer and the read thread both write here.
+				lock (writer)
+				{
+					writer.WriteLine(command);
+					writer.Flush();
+				}
 			}
 			catch { }
 		}
@@ -857,6 +867,7 @@ public sealed class ConnectionClient : NetworkMonitor
 
 	private void ReadHelperOutput()
 	{
+		NamedPipeClientStream pipe = helperPipe;
 		// Stops on an empty line, on end of stream, on a read error, or once a stop is requested.
 		while (!stopRequested)
 		{
@@ -875,6 +886,8 @@ public sealed class ConnectionClient : NetworkMonitor
 			}
 			HandleHelperLine(line);
 		}
+		// The pipe is closed with the reader and writer that were made on it.
+		pipe.Dispose();
 	}
 
 	private void HandleHelperLine(string line)
@@ -1339,9 +1352,10 @@ public sealed class ConnectionClient : NetworkMonitor
 			int toolIndex = fields[0].IndexOf(StringResolver.DecodeString(-814976228));
 			if (toolIndex > -1)
 			{
-				// Splitting on an empty separator array splits on whitespace. Each entry shows its
-				// own selection dialog, and one pair of surrounding quotes is removed first.
-				string[] entries = profile.GetPlainValue(StringResolver.DecodeString(-814998643)).Split(new char[0]);
+				// Splitting on an empty separator array splits on whitespace; runs of it make no
+				// entries. Each entry shows its own selection dialog, and one pair of surrounding
+				// quotes is removed first.
+				string[] entries = profile.GetPlainValue(StringResolver.DecodeString(-814998643)).Split(new char[0], StringSplitOptions.RemoveEmptyEntries);
 				string[] items = null;
 				foreach (string entry in entries)
 				{

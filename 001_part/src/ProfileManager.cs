@@ -229,9 +229,8 @@ public static class ProfileManager
         // display is refreshed.
         ActiveMenu.SaveSnapshot();
         RefreshStatus(true, true, true);
-        // The value returned is read from the main window's currently selected catalog row, not
-        // from the profile just added, so a row must be selected when this runs.
-        return (int)appWindow.CatalogGrid.SelectedRows[0].Cells[3].Value;
+        // The value returned is the new node's id, the one its catalog row holds.
+        return current.GetHashCode();
     }
 
     public static int AddRemoteProfile(string mod_key, VpnProfileNode parent, int mod_pos)
@@ -250,7 +249,7 @@ public static class ProfileManager
         }
         ActiveMenu.SaveSnapshot();
         RefreshStatus(true, true, true);
-        return (int)appWindow.CatalogGrid.SelectedRows[0].Cells[3].Value;
+        return current.GetHashCode();
     }
 
     public static int AddNetworkProfile(string mod_key, VpnProfileNode parent, int mod_pos)
@@ -269,7 +268,7 @@ public static class ProfileManager
         }
         ActiveMenu.SaveSnapshot();
         RefreshStatus(true, true, true);
-        return (int)appWindow.CatalogGrid.SelectedRows[0].Cells[3].Value;
+        return current.GetHashCode();
     }
 
     public static void AddGroup()
@@ -513,9 +512,7 @@ public static class ProfileManager
                             proceed = (bool)AppEnvironment.ShowOptionsDialog(Localizer.Translate(StringResolver.DecodeString(-814968123), StringResolver.DecodeString(-814968109)), string.Format(Localizer.Translate(StringResolver.DecodeString(-814968086), StringResolver.DecodeString(-814968308)), StringTable.GetText01()), true, null, null, true, false, false, false, false, false)[0];
                             if (proceed)
                             {
-                                // This loop casts every item to ConnectionClient, so an item of
-                                // another type in Items throws here.
-                                foreach (ConnectionClient other in Items.Values)
+                                foreach (NetworkMonitor other in Items.Values)
                                 {
                                     if (other.IsOperational())
                                     {
@@ -534,8 +531,9 @@ public static class ProfileManager
                                 client.RequestReconnect();
                                 ((NetworkMonitor)client).BeginSession();
                             }
-                            catch
+                            catch (Exception e)
                             {
+                                client.LogMessage(e.Message);
                             }
                         }
                         else
@@ -930,12 +928,12 @@ public sealed class UpdateChecker
         {
             HttpWebRequest xmlreq = (HttpWebRequest)WebRequest.Create(updateUrl);
             xmlreq.Timeout = 10000; //10 Seconds
-            WebResponse response = xmlreq.GetResponse();
-            Stream stream = response.GetResponseStream();
-
-            StreamReader responseReader = new StreamReader(stream);
-            string xmlSource = responseReader.ReadToEnd();
-            response.Close();
+            string xmlSource;
+            using (WebResponse response = xmlreq.GetResponse())
+            using (StreamReader responseReader = new StreamReader(response.GetResponseStream()))
+            {
+                xmlSource = responseReader.ReadToEnd();
+            }
 
             XmlDocument xmlDoc = new XmlDocument();
             // Clearing the resolver stops the document from loading any external resources.
@@ -1022,6 +1020,7 @@ public sealed class UpdateChecker
         {
             updateForm.Close();
             AppEnvironment.ShowOptionsDialog(Localizer.Translate(StringResolver.DecodeString(-814971055), StringResolver.DecodeString(-814971031)), Localizer.Translate(StringResolver.DecodeString(-814971776), StringResolver.DecodeString(-814971750)), false, null, null, true, false, false, false, false, false);
+            return;
         }
 
         if (verifyUpdateBol)
@@ -1030,7 +1029,6 @@ public sealed class UpdateChecker
             return;
         }
         updateForm.Close();
-        // This second dialog also appears when the file was missing, after the first one.
         AppEnvironment.ShowOptionsDialog(Localizer.Translate(StringResolver.DecodeString(-814971055), StringResolver.DecodeString(-814971031)), Localizer.Translate(StringResolver.DecodeString(-814971880), StringResolver.DecodeString(-814971843)), false, null, null, true, false, false, false, false, false);
     }
 

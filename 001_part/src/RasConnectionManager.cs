@@ -177,14 +177,17 @@ public sealed partial class RasConnectionManager : NetworkMonitor
     /// </summary>
     public void ConnectWorker()
     {
-        if (!RasConnected)
+        lock (syncLock)
         {
-            RasConnected = true;
-        }
-        else
-        {
-            // A dial is already in progress, don't try and connect again.
-            return;
+            if (!RasConnected)
+            {
+                RasConnected = true;
+            }
+            else
+            {
+                // A dial is already in progress, don't try and connect again.
+                return;
+            }
         }
 
         SetState(NetworkMonitor.StateConnecting);
@@ -282,6 +285,7 @@ public sealed partial class RasConnectionManager : NetworkMonitor
                     {
                         LogMessage(DateTime.Now.ToString(StringResolver.DecodeString(-814981470)) + StringResolver.DecodeString(-814973868));
                         Disconnect();
+                        return;
                     }
 
                     // Create an event handler that is signaled when RAS connection events occur.
@@ -423,9 +427,11 @@ public sealed partial class RasConnectionManager : NetworkMonitor
                     {
                         CredentialVault.AddEntry(GetMessageName(), ConnectionPath.GetFirstLineParts()[0], null, recRasCreds.UserNameBox.Text, recRasCreds.PasswordBox.Text);
                     }
+                    recRasCreds.Dispose();
                 }
                 else
                 {
+                    recRasCreds.Dispose();
                     result.EntryName = null;
                     return result;
                 }
@@ -487,6 +493,13 @@ public sealed partial class RasConnectionManager : NetworkMonitor
             }
         }
         catch { }
+        finally
+        {
+            if (PointerType != IntPtr.Zero)
+            {
+                Marshal.FreeHGlobal(PointerType);
+            }
+        }
     }
 
     /// <summary>
@@ -560,7 +573,7 @@ public sealed partial class RasConnectionManager : NetworkMonitor
 
                 if (ErrorCode != 0)
                 {
-                    LogMessage(DateTime.Now.ToString(StringResolver.DecodeString(-814981470)) + ErrorType.ToString());
+                    LogMessage(DateTime.Now.ToString(StringResolver.DecodeString(-814981470)) + (ErrorType ?? ErrorCode.ToString()));
                     Disconnect();
                     Thread.Sleep(1000);
                     RasConnected = false;
@@ -588,7 +601,7 @@ public sealed partial class RasConnectionManager : NetworkMonitor
                         AppEnvironment.RunServiceCommand(astrLogLine, false);
                     }
 
-                    if (GetSettings().GetSetting(StringResolver.DecodeString(-815003110)) == StringResolver.DecodeString(-815003657) && ApplyAddressSettings())
+                    if (GetSettings().GetSetting(StringResolver.DecodeString(-815003110)) == StringResolver.DecodeString(-815003657) && activeInterface != null && ApplyAddressSettings())
                     {
                         ReadProjectionInfo();
                     }
@@ -600,7 +613,7 @@ public sealed partial class RasConnectionManager : NetworkMonitor
                     }
 
                     // Post any routes if any are configured...
-                    if (GetSettings().GetSetting(StringResolver.DecodeString(-815002828)) != StringResolver.DecodeString(-815003890) && GetSettings().ContainsPlainValue(StringResolver.DecodeString(-815002818)) && ConnectionPath.GetRouteList().Count > 0 || GetSettings().GetSetting(StringResolver.DecodeString(-815002828)) != StringResolver.DecodeString(-815003890) && ConnectionPath.GetRouteList().Count > 2)
+                    if (activeInterface != null && (GetSettings().GetSetting(StringResolver.DecodeString(-815002828)) != StringResolver.DecodeString(-815003890) && GetSettings().ContainsPlainValue(StringResolver.DecodeString(-815002818)) && ConnectionPath.GetRouteList().Count > 0 || GetSettings().GetSetting(StringResolver.DecodeString(-815002828)) != StringResolver.DecodeString(-815003890) && ConnectionPath.GetRouteList().Count > 2))
                     {
                         List<String> Ipv4Routes = new List<String>();
                         List<String> Ipv6Routes = new List<String>();
