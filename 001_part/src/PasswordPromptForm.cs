@@ -213,9 +213,9 @@ public sealed class PasswordPromptForm : Form
 
 	private void headerPictureBox_Paint(object sender, PaintEventArgs e)
 	{
-		// The font size is scaled by hand in pixel units. If the font cannot be created, the form
-		// font is used instead.
-		Font f = FontHelper.CreateFont(StringResolver.DecodeString(-815004953), Convert.ToInt32(10d * scale), FontStyle.Regular, GraphicsUnit.Pixel, 0);
+		// The font size is scaled by hand in pixel units, the size the text is drawn at below. If
+		// the font cannot be created, the form font is used instead.
+		Font f = FontHelper.CreateFont(StringResolver.DecodeString(-815004953), Convert.ToInt32(15d * scale), FontStyle.Regular, GraphicsUnit.Pixel, 0);
 		f = (f == null) ? Font : f;
 
 		int height = (int)e.Graphics.MeasureString(Localizer.Translate(StringResolver.DecodeString(-814993739), ""), f, headerPictureBox.Width).Height;
