@@ -11,7 +11,8 @@ public static class FontHelper
         }
         catch (System.Exception)
         {
-            result = System.Windows.Forms.Control.DefaultFont;
+            // A copy of the default font, so the caller owns and may dispose what it gets.
+            result = (System.Drawing.Font)System.Windows.Forms.Control.DefaultFont.Clone();
         }
         return result;
     }
@@ -25,7 +26,8 @@ public static class FontHelper
         }
         catch (System.Exception)
         {
-            result = System.Windows.Forms.Control.DefaultFont;
+            // A copy of the default font, so the caller owns and may dispose what it gets.
+            result = (System.Drawing.Font)System.Windows.Forms.Control.DefaultFont.Clone();
         }
         return result;
     }

@@ -708,10 +708,7 @@ public sealed class MainForm : Form
 		this.barGraphPanel.BackgroundImageLayout = ImageLayout.None;
 		oldImage?.Dispose();
 		graphics.Dispose();
-		if (font != Control.DefaultFont)
-		{
-			font.Dispose();
-		}
+		font.Dispose();
 		pen.Dispose();
 		pen2.Dispose();
 		solidBrush.Dispose();
@@ -827,10 +824,7 @@ public sealed class MainForm : Form
 		this.lineGraphPicture.BackgroundImageLayout = ImageLayout.None;
 		oldImage?.Dispose();
 		graphics.Dispose();
-		if (font != Control.DefaultFont)
-		{
-			font.Dispose();
-		}
+		font.Dispose();
 		pen.Dispose();
 		pen2.Dispose();
 		solidBrush.Dispose();

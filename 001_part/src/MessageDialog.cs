@@ -301,7 +301,7 @@ public sealed class MessageDialog : Form
         {
             fontSize--;
 
-            if (font != Control.DefaultFont) font.Dispose();
+            font.Dispose();
             font = FontHelper.CreateFont(StringResolver.DecodeString(-815004953), (float)fontSize, FontStyle.Regular, GraphicsUnit.Pixel, (byte)0);
             var remeasured = e.Graphics.MeasureString(GetMessageText(), font, BannerPicture.Width);
 
@@ -311,7 +311,7 @@ public sealed class MessageDialog : Form
         }
 
         var finalSize = e.Graphics.MeasureString(GetMessageText(), font, BannerPicture.Width);
-        if (font != Control.DefaultFont) font.Dispose();
+        font.Dispose();
 
         int textHeight = (int)finalSize.Height;
 

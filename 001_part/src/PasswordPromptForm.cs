@@ -219,8 +219,8 @@ public sealed class PasswordPromptForm : Form
 		f = (f == null) ? Font : f;
 
 		int height = (int)e.Graphics.MeasureString(Localizer.Translate(StringResolver.DecodeString(-814993739), ""), f, headerPictureBox.Width).Height;
-		// Only a font created here is disposed, not the form's font or the shared default font.
-		if (f != Font && f != Control.DefaultFont)
+		// Only a font created here is disposed, not the form's font.
+		if (f != Font)
 			f.Dispose();
 		int locX = 89;
 		// The measured text height is used to center the text vertically in the header. The

@@ -277,10 +277,7 @@ public sealed class StartupForm : Form
             fontSize--;
             Font measureFont = FontHelper.CreateFont(StringResolver.DecodeString(-815004953), fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0);
             sizeFound = AppEnvironment.MeasureTextSize(description, measureFont, bounds.Width).Height < bounds.Height;
-            if (measureFont != Control.DefaultFont)
-            {
-                measureFont.Dispose();
-            }
+            measureFont.Dispose();
         }
         pth11.AddString(description, FontHelper.GetFontFamily(StringResolver.DecodeString(-815004953)), 0, fontSize, bounds, StringFormat.GenericDefault);
 
@@ -348,10 +345,7 @@ public sealed class StartupForm : Form
             fontSize--;
             Font measureFont = FontHelper.CreateFont(StringResolver.DecodeString(-815004953), fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0);
             sizeFound = AppEnvironment.MeasureTextSize(description, measureFont, bounds.Width).Height < bounds.Height;
-            if (measureFont != Control.DefaultFont)
-            {
-                measureFont.Dispose();
-            }
+            measureFont.Dispose();
         }
         pth11.AddString(description, FontHelper.GetFontFamily(StringResolver.DecodeString(-815004953)), 0, fontSize, bounds, StringFormat.GenericDefault);
 
@@ -412,10 +406,7 @@ public sealed class StartupForm : Form
             Font measureFont = FontHelper.CreateFont(StringResolver.DecodeString(-815004953), fontSize, FontStyle.Regular, GraphicsUnit.Pixel, 0);
             measured = AppEnvironment.MeasureTextSize(title, measureFont, bounds.Width);
             sizeFound = measured.Height < bounds.Height;
-            if (measureFont != Control.DefaultFont)
-            {
-                measureFont.Dispose();
-            }
+            measureFont.Dispose();
         }
         pth7.AddString(title, FontHelper.GetFontFamily(StringResolver.DecodeString(-815004953)), 0, fontSize, bounds, StringFormat.GenericDefault);
 

@@ -160,34 +160,26 @@ public sealed class UpdateForm : Form {
             fontSize--;
             Font titleFont = FontHelper.CreateFont(this.titleLabel.Font.Name, fontSize, this.titleLabel.Font.Style, GraphicsUnit.Point, 0);
             measured = AppEnvironment.MeasureTextSize(this.titleLabel.Text, titleFont, this.titleLabel.Width);
-            if (titleFont != Control.DefaultFont) {
-                titleFont.Dispose();
-            }
+            titleFont.Dispose();
         } while (measured.Height > this.titleLabel.Height);
         // The font is replaced only when it had to shrink. The replaced font was created by
-        // ApplyFonts or an earlier call, so it is disposed unless it is the shared default font.
+        // ApplyFonts or an earlier call, so it is disposed.
         if (fontSize < this.titleLabel.Font.Size) {
             Font replacedFont = this.titleLabel.Font;
             this.titleLabel.Font = FontHelper.CreateFont(this.titleLabel.Font.Name, fontSize, this.titleLabel.Font.Style, GraphicsUnit.Point, 0);
-            if (replacedFont != Control.DefaultFont) {
-                replacedFont.Dispose();
-            }
+            replacedFont.Dispose();
         }
         fontSize = this.descriptionLabel.Font.Size + 1f;
         do {
             fontSize--;
             Font descriptionFont = FontHelper.CreateFont(this.descriptionLabel.Font.Name, fontSize, this.descriptionLabel.Font.Style, GraphicsUnit.Point, 0);
             measured = AppEnvironment.MeasureTextSize(this.descriptionLabel.Text, descriptionFont, this.descriptionLabel.Width);
-            if (descriptionFont != Control.DefaultFont) {
-                descriptionFont.Dispose();
-            }
+            descriptionFont.Dispose();
         } while (measured.Height > this.descriptionLabel.Height);
         if (fontSize < this.descriptionLabel.Font.Size) {
             Font replacedFont = this.descriptionLabel.Font;
             this.descriptionLabel.Font = FontHelper.CreateFont(this.descriptionLabel.Font.Name, fontSize, this.descriptionLabel.Font.Style, GraphicsUnit.Point, 0);
-            if (replacedFont != Control.DefaultFont) {
-                replacedFont.Dispose();
-            }
+            replacedFont.Dispose();
         }
     }
 

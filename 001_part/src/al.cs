@@ -816,11 +816,7 @@ private void HeaderPictureBox_Paint(object sender, PaintEventArgs e)
 
     SizeF textSize = e.Graphics.MeasureString(Localizer.Translate(StringResolver.DecodeString(-814992089), string.Empty), font, HeaderPictureBox.Width);
     int textHeight = (int)e.Graphics.MeasureString(Localizer.Translate(StringResolver.DecodeString(-814992089), string.Empty), font, HeaderPictureBox.Width).Height;
-    // The shared default font, returned when the font cannot be created, is not disposed.
-    if (font != Control.DefaultFont)
-    {
-        font.Dispose();
-    }
+    font.Dispose();
 
     // The text starts one pixel to the right of the logo's right edge.
     int x = LogoBox.Location.X + LogoBox.Width + 1;
